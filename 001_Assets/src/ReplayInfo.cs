@@ -1,0 +1,11 @@
+using PridaNix;
+using Nano.Loader;
+using UnityEngine;
+
+/// <summary>
+/// Holds only the path of the trajectory to replay.
+/// </summary>
+public class ReplayInfo
+{
+    public string trajectoryPath;
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// Max comes last, so it equals the number of sound types and can size arrays.
+/// </summary>
+public enum UISoundType
+{
+    Reveal,
+    Pop,
+    PopPlus,
+    Yes,
+    YesPlus,
+    NanoIntro,
+    Prod,
+    DrawOpen,
+    DrawClose,
+    Max
+};

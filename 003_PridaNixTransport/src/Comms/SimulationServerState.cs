@@ -1,0 +1,12 @@
+namespace PridaNix.Transport.Comms
+{
+    /// <summary>
+    /// Closing lies between Listening and NotListening.
+    /// </summary>
+    public enum SimulationServerState
+    {
+        NotListening,
+        Listening,
+        Closing
+    }
+}
