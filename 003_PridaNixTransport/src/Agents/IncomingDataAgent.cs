@@ -9,12 +9,6 @@ namespace PridaNix.Transport.Agents
 {
     #region Incoming Data Agent
     /// <summary>
-    /// This delegate signature is used to define data stream events for when 
-    /// an endpoint adds or removes data streams
-    /// </summary>
-    public delegate void IncomingDataAgentEvent(IncomingDataAgent agent, ushort id, TransportDataStreamReceiver stream);
-
-    /// <summary>
     /// This is a helper class used to process incoming data streams and move them into the local
     /// data stream managers
     /// </summary>

@@ -10,12 +10,6 @@ namespace PridaNix.Transport.Agents
 
     #region Outgoing Data Agent
     /// <summary>
-    /// This delegate signature is used to define data stream events for when 
-    /// an endpoint adds or removes data streams
-    /// </summary>
-    public delegate void OutgoingDataAgentEvent(OutgoingDataAgent agent, ushort id, TransportDataStreamTransmitter stream);
-
-    /// <summary>
     /// Object responsible for handling incoming OSC-commands and distribute stream write requests
     /// and similar packets.
     /// </summary>

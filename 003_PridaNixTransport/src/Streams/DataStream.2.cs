@@ -1,6 +1,5 @@
 using System;
 
-using PridaNix.Core.Helpers;
 using PridaNix.Transport.Comms;
 
 namespace PridaNix.Transport.Streams
@@ -39,8 +38,6 @@ namespace PridaNix.Transport.Streams
         void CopyTo(byte[] bytes, ref int index);
         void CopyFrom(byte[] bytes, ref int index);
     }
-
-    public delegate void TransportDataStreamReceiverEvent(TransportDataStreamReceiver receiver, ITransportDataStream stream);
 
     /// <summary>
     /// Sets whether a stream is sent on request, on update, or continuously.

@@ -4,6 +4,7 @@ namespace PridaNix.Transport.Variables
 
 	using Rug.Osc;
 	using SlimMath;
+	using Half = SlimMath.Half;
 
 	/// <summary>
 	/// Non-generic root so variables of any value type can be held and raised as IVariable.
@@ -194,7 +195,19 @@ namespace PridaNix.Transport.Variables
 			}
 
 			if (changed == true)
-			{	OnChanged(VariableChangeSource.Local);	}
+			{	OnChanged(VariableChangeSource.Remote);	}
+		}
+	}
+
+	/// <summary>
+	/// A variable whose type is itself an OSC argument (float, double, bool, byte, int, long,
+	/// string), so the base wire layout carries it unchanged.
+	/// </summary>
+	internal sealed class Variable<T> : VariableBase<T>
+	{
+		public Variable(VariableName name, bool @readonly)
+			: base(name, @readonly)
+		{
 		}
 	}
 
@@ -221,8 +234,8 @@ namespace PridaNix.Transport.Variables
 			int d	= (int) message[0];
 			int v	= (int) message[1];
 
-			this.desiredValue	= (Half) d;
-			this.value			= (Half) v;
+			this.desiredValue	= new Half { RawValue = (ushort) d };
+			this.value			= new Half { RawValue = (ushort) v };
 
 			CheckForChanges(oldDesiredValue, oldValue);
 		}
