@@ -52,7 +52,7 @@ namespace Nano.Client.ConnectionImplementations
                     // connecting after 5000 ms is reported as a failure.
                     continueEvent.WaitOne(5000);
 
-                    if (this.transportClient.State != SimulationClientState.Running)
+                    if (this.transportClient.State != SimulationClientState.Connected)
                     {
                         this.reporter.PrintError("Could not connect to server");
                     }
@@ -60,7 +60,7 @@ namespace Nano.Client.ConnectionImplementations
                     {
                         this.reporter.PrintEmphasized("Connected to server");
                         // The public Connected event is raised only here, after State is confirmed
-                        // Running.
+                        // Connected.
                         this.Connected?.Invoke(this, EventArgs.Empty);
                     }
                 }

@@ -52,12 +52,12 @@ namespace Nano.Client.ConnectionImplementations
 
         public void BeginStart(ClientBase client)
         {
-            // State reaches Running without waiting. Connected fires on the caller's thread before
+            // State reaches Connected without waiting. Connected fires on the caller's thread before
             // the frame thread starts.
             this.state = SimulationClientState.Connecting;
             this.firstFramePosition = -1;
             this.frameStream.Attach(client.IncomingStreams);
-            this.state = SimulationClientState.Running;
+            this.state = SimulationClientState.Connected;
             this.Connected?.Invoke(this, EventArgs.Empty);
 
             this.frameThread = new Thread(() => ReadFrames());
@@ -66,7 +66,7 @@ namespace Nano.Client.ConnectionImplementations
 
         private void ReadFrames()
         {
-            while (this.state == SimulationClientState.Running)
+            while (this.state == SimulationClientState.Connected)
             {
                 this.player.ContinueReading();
                 // Joining the current thread never completes, so this returns after 30 ms and
@@ -78,7 +78,7 @@ namespace Nano.Client.ConnectionImplementations
         public void Dispose()
         {
             player?.Dispose();
-            // The frame thread ends only once State leaves Running. The stream is disposed last
+            // The frame thread ends only once State leaves Connected. The stream is disposed last
             // because the player reads it.
             frameThread?.Join();
             trajectoryStream?.Dispose();
@@ -103,7 +103,7 @@ namespace Nano.Client.ConnectionImplementations
 
         private void Player_ReadThreadExited(TrajectoryPlayer player)
         {
-            this.state = SimulationClientState.Disconnected;
+            this.state = SimulationClientState.NotConnected;
             this.Disconnected?.Invoke(player, EventArgs.Empty);
         }
 
