@@ -74,7 +74,15 @@ namespace Nano.Client
 
                 while (!this.shouldExit)
                 {
-                    udp.Send(probe, probe.Length, new IPEndPoint(DiscoveryAddress, DiscoveryPort));
+                    try
+                    {
+                        udp.Send(probe, probe.Length, new IPEndPoint(DiscoveryAddress, DiscoveryPort));
+                    }
+                    catch (SocketException)
+                    {
+                        // No route to the discovery address now; the next interval tries again.
+                    }
+
                     DateTime next = DateTime.UtcNow.AddMilliseconds(this.intervalMs);
 
                     while (!this.shouldExit && DateTime.UtcNow < next)
@@ -92,21 +100,21 @@ namespace Nano.Client
         private void Receive(UdpClient udp)
         {
             IPEndPoint sender = null;
-            byte[] bytes;
+            SimboxConnectionInfo info;
             try
             {
-                bytes = udp.Receive(ref sender);
+                byte[] bytes = udp.Receive(ref sender);
+                var reply = OscPacket.Read(bytes, 0, bytes.Length, sender) as OscMessage;
+                if (reply == null || reply.Address != ReplyAddress) return;
+
+                info = new NetworkConnectionInfo((string)reply[0], sender.Address, (int)reply[1]);
             }
-            catch (SocketException)
+            catch (Exception)
             {
-                // A timeout, or a port that refused the last probe.
+                // A timeout, a port that refused the last probe, or a datagram that is no reply.
                 return;
             }
 
-            var reply = OscPacket.Read(bytes, 0, bytes.Length, sender) as OscMessage;
-            if (reply == null || reply.Address != ReplyAddress) return;
-
-            var info = new NetworkConnectionInfo((string)reply[0], sender.Address, (int)reply[1]);
             bool isNew;
             lock (this.lastHeard)
             {
