@@ -29,8 +29,7 @@ public class M4LControl : MonoBehaviour
     private static bool SuppressAnalytics = false;
 
     /// <summary>
-    /// Sets only this class's flag, which AnalyticEvent never reads; M4LAnalytics.Ignore is what
-    /// actually stops events.
+    /// Runs action with AnalyticEvent silenced.
     /// </summary>
     public static void WithoutAnalytics(System.Action action)
     {
@@ -41,6 +40,7 @@ public class M4LControl : MonoBehaviour
 
     public static void AnalyticEvent(string name, params object[] data)
     {
+        if (SuppressAnalytics) return;
         M4LAnalytics.Event(name, data);
     }
 

@@ -1,5 +1,4 @@
 using PridaNix;
-using Nano.Loader;
 using UnityEngine;
 
 /// <summary>

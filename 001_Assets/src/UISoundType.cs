@@ -7,6 +7,7 @@ public enum UISoundType
 {
     Reveal,
     Pop,
+    NoMinus = Pop,
     PopPlus,
     Yes,
     YesPlus,

@@ -12,6 +12,7 @@ using SlimMath;
 using Nano.Client;
 using Vector3 = UnityEngine.Vector3;
 using Vector4 = UnityEngine.Vector4;
+using Half = SlimMath.Half;
 
 namespace PridaNix.Core.Unity
 {
@@ -28,7 +29,7 @@ namespace PridaNix.Core.Unity
         {
             // Stream 1, three Float channels of 32 bits each, so the wire layout matches a Unity
             // Vector3.
-            InputFields = OutgoingStreams.DefineStream<Vector3>(1, "Input Fields", VariableType.Float, 3, 32, TransportDataStreamTransmitMode.OnChange);
+            InputFields = OutgoingStreams.DefineStream<Vector3>(1, "Input Fields", VariableType.Float, 3, 32, TransportDataStreamTransmitMode.OnUpdate);
         }
 
         /// <summary>
@@ -78,7 +79,7 @@ namespace PridaNix.Core.Unity
         /// </summary>
         public void SendRestart()
         {
-            Transmitter.Broadcast(TransportPacketPriority.High, Statistics, new OscPacket[]
+            Transmitter.Broadcast(TransportPacketPriority.Critical, Statistics, new OscPacket[]
             {
                 new OscMessage(SimboxCommands.GetAddress(SimboxCommand.Restart)),
             });
@@ -86,7 +87,7 @@ namespace PridaNix.Core.Unity
 
         public void SendPause()
         {
-            Transmitter.Broadcast(TransportPacketPriority.High, Statistics, new OscPacket[]
+            Transmitter.Broadcast(TransportPacketPriority.Critical, Statistics, new OscPacket[]
             {
                 new OscMessage(SimboxCommands.GetAddress(SimboxCommand.Pause)),
             });
@@ -94,7 +95,7 @@ namespace PridaNix.Core.Unity
 
         public void SendPlay()
         {
-            Transmitter.Broadcast(TransportPacketPriority.High, Statistics, new OscPacket[]
+            Transmitter.Broadcast(TransportPacketPriority.Critical, Statistics, new OscPacket[]
             {
                 new OscMessage(SimboxCommands.GetAddress(SimboxCommand.Play)),
             });
@@ -102,7 +103,7 @@ namespace PridaNix.Core.Unity
 
         public void SendStep()
         {
-            Transmitter.Broadcast(TransportPacketPriority.High, Statistics, new OscPacket[]
+            Transmitter.Broadcast(TransportPacketPriority.Critical, Statistics, new OscPacket[]
             {
                 new OscMessage(SimboxCommands.GetAddress(SimboxCommand.Step)),
             });
@@ -140,7 +141,7 @@ namespace PridaNix.Core.Unity
                 receiver.CreateStream<Vector3>(ref descriptor);
 
             // Bond Pair
-            else if (descriptor.Type == VariableType.UShort && descriptor.ChannelCount == 2)
+            else if (descriptor.Type == VariableType.UInt16 && descriptor.ChannelCount == 2)
                 receiver.CreateStream<Nano.Client.BondPair>(ref descriptor);
 
             // Bool
@@ -148,27 +149,27 @@ namespace PridaNix.Core.Unity
                 receiver.CreateStream<bool>(ref descriptor);
 
             // Bytes
-            else if (descriptor.Type == VariableType.SByte && descriptor.ChannelCount == 1)
+            else if (descriptor.Type == VariableType.Int8 && descriptor.ChannelCount == 1)
                 receiver.CreateStream<sbyte>(ref descriptor);
-            else if (descriptor.Type == VariableType.Byte && descriptor.ChannelCount == 1)
+            else if (descriptor.Type == VariableType.UInt8 && descriptor.ChannelCount == 1)
                 receiver.CreateStream<byte>(ref descriptor);
 
             // Shorts
-            else if (descriptor.Type == VariableType.Short && descriptor.ChannelCount == 1)
+            else if (descriptor.Type == VariableType.Int16 && descriptor.ChannelCount == 1)
                 receiver.CreateStream<short>(ref descriptor);
-            else if (descriptor.Type == VariableType.UShort && descriptor.ChannelCount == 1)
+            else if (descriptor.Type == VariableType.UInt16 && descriptor.ChannelCount == 1)
                 receiver.CreateStream<ushort>(ref descriptor);
 
             // Ints
-            else if (descriptor.Type == VariableType.Int && descriptor.ChannelCount == 1)
+            else if (descriptor.Type == VariableType.Int32 && descriptor.ChannelCount == 1)
                 receiver.CreateStream<int>(ref descriptor);
-            else if (descriptor.Type == VariableType.UInt && descriptor.ChannelCount == 1)
+            else if (descriptor.Type == VariableType.UInt32 && descriptor.ChannelCount == 1)
                 receiver.CreateStream<uint>(ref descriptor);
 
             // Longs
-            else if (descriptor.Type == VariableType.Long && descriptor.ChannelCount == 1)
+            else if (descriptor.Type == VariableType.Int64 && descriptor.ChannelCount == 1)
                 receiver.CreateStream<long>(ref descriptor);
-            else if (descriptor.Type == VariableType.ULong && descriptor.ChannelCount == 1)
+            else if (descriptor.Type == VariableType.UInt64 && descriptor.ChannelCount == 1)
                 receiver.CreateStream<ulong>(ref descriptor);
 
             // Floats

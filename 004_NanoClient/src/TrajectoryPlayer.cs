@@ -8,7 +8,7 @@ namespace Nano.Client
 {
     /// <summary>
     /// Replays a recorded packet stream on a background thread, feeding each packet to the receiver
-    /// as if it came from the given endpoint. Reading starts as soon as the player is built.
+    /// as if it came from the given endpoint. Reading starts at the first ContinueReading.
     /// </summary>
     public class TrajectoryPlayer : IDisposable
     {
@@ -80,6 +80,8 @@ namespace Nano.Client
             // Waits for any earlier read thread to exit, so two threads never share the stream or
             // parser.
             Stop(); // In case already running.
+            // Stop leaves the pause event set; the new thread waits for ContinueReading.
+            this.PauseReading();
 
             this.shouldExit = false;
             this.readThread = new Thread(new ThreadStart(DoRead));

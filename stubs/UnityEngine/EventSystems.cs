@@ -1,0 +1,57 @@
+// Stand-in for UnityEngine.EventSystems (Unity can't run here): only what the project calls.
+// There is no UI raycaster, so raycasts find nothing; the Host delivers clicks itself.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.EventSystems;
+
+/// <summary>Base of the UI components.</summary>
+public abstract class UIBehaviour : MonoBehaviour
+{
+}
+
+public class EventSystem : UIBehaviour
+{
+    /// <summary>The first enabled EventSystem on an active object, or null.</summary>
+    public static EventSystem current => Object.FindObjectsOfType<EventSystem>().FirstOrDefault(e => e.enabled);
+
+    /// <summary>Only clears raycastResults: there is no UI raycaster.</summary>
+    public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
+
+    /// <summary>Always false: there is no UI raycaster.</summary>
+    public bool IsPointerOverGameObject(int pointerId) => false;
+}
+
+public class PointerEventData
+{
+    public PointerEventData(EventSystem eventSystem)
+    {
+    }
+
+    /// <summary>Screen position in pixels.</summary>
+    public Vector2 position { get; set; }
+    public InputButton button { get; set; }
+    public int clickCount { get; set; }
+
+    public enum InputButton
+    {
+        Left,
+        Right,
+        Middle,
+    }
+}
+
+public struct RaycastResult
+{
+    public GameObject gameObject { get; set; }
+}
+
+public interface IEventSystemHandler
+{
+}
+
+/// <summary>Gets the Host's clicks on its GameObject.</summary>
+public interface IPointerClickHandler : IEventSystemHandler
+{
+    void OnPointerClick(PointerEventData eventData);
+}

@@ -1,0 +1,90 @@
+// Stand-in for UnityEngine's Input (Unity can't run here): only what the project calls, fed by
+// the Host's typed lines. There is no touch screen.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine;
+
+/// <summary>Keyboard and pointer state of the current frame; pointer buttons are keys Mouse0..Mouse2.</summary>
+public static class Input
+{
+    private static readonly HashSet<KeyCode> held = new(), down = new(), up = new();
+    private static readonly List<(KeyCode Key, bool Hold)> pending = new List<(KeyCode, bool)>();
+    private static Vector3 pointerDelta;
+    private static float scroll;
+    internal static Vector3 pendingPointer;
+    internal static float pendingScroll;
+
+    public static bool GetKey(KeyCode key) => held.Contains(key);
+    public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+    public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
+    public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
+    public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
+    public static Vector3 mousePosition { get; private set; }
+    public static int touchCount => 0;
+    public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+
+    /// <summary>"Mouse X"/"Mouse Y": pointer movement since the last frame times 0.1; "Mouse ScrollWheel": this frame's scroll.</summary>
+    public static float GetAxis(string axisName) => axisName switch
+    {
+        "Mouse X" => pointerDelta.x * 0.1f,
+        "Mouse Y" => pointerDelta.y * 0.1f,
+        "Mouse ScrollWheel" => scroll,
+        _ => throw new ArgumentException("Input Axis " + axisName + " is not setup."),
+    };
+
+    internal static void Queue(KeyCode key, bool hold) => pending.Add((key, hold));
+
+    /// <summary>Applies what the host queued; a second change to one key waits for the next frame.</summary>
+    internal static void NextFrame()
+    {
+        down.Clear();
+        up.Clear();
+        var changed = new HashSet<KeyCode>();
+        pending.RemoveAll(e => changed.Add(e.Key) && Apply(e.Key, e.Hold));
+        (pointerDelta, mousePosition) = (pendingPointer - mousePosition, pendingPointer);
+        (scroll, pendingScroll) = (pendingScroll, 0);
+    }
+
+    private static bool Apply(KeyCode key, bool hold)
+    {
+        if (hold ? held.Add(key) : held.Remove(key))
+            (hold ? down : up).Add(key);
+        return true;
+    }
+
+    internal static void Reset()
+    {
+        held.Clear();
+        pending.Clear();
+        (mousePosition, pendingPointer, pendingScroll) = (Vector3.zero, Vector3.zero, 0);
+        NextFrame();
+    }
+}
+
+/// <summary>A finger on a touch screen (never reported here).</summary>
+public struct Touch
+{
+    public int fingerId { get; set; }
+    public Vector2 position { get; set; }
+    public Vector2 deltaPosition { get; set; }
+    public float deltaTime { get; set; }
+}
+
+/// <summary>Keys, with Unity's values.</summary>
+public enum KeyCode
+{
+    None = 0,
+    Return = 13,
+    Escape = 27,
+    Space = 32,
+    Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+    A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+    UpArrow = 273,
+    DownArrow = 274,
+    RightArrow = 275,
+    LeftArrow = 276,
+    Mouse0 = 323,
+    Mouse1 = 324,
+    Mouse2 = 325,
+}

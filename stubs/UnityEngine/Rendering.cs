@@ -1,0 +1,219 @@
+// Stand-in for UnityEngine's rendering types (Unity can't run here): only what the project calls.
+// Nothing is drawn; renderers keep what they are given so it can be read back.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine;
+
+/// <summary>Perspective camera over the host's <see cref="Screen"/>.</summary>
+public class Camera : Behaviour
+{
+    /// <summary>Viewport in screen fractions.</summary>
+    [field: SerializeField] public Rect rect { get; set; } = new(0, 0, 1, 1);
+    [field: SerializeField] public float fieldOfView { get; set; } = 60;
+    [field: SerializeField] public DepthTextureMode depthTextureMode { get; set; }
+
+    /// <summary>First enabled camera on an active object tagged "MainCamera", or null.</summary>
+    public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
+
+    /// <summary>Ray from the near plane (0.3) through a screen point (pixels from the bottom left).</summary>
+    public Ray ScreenPointToRay(Vector3 position)
+    {
+        Vector3 v = ScreenToViewportPoint(position) * 2 - Vector3.one;
+        float tan = MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad), aspect = rect.width * Screen.width / (rect.height * Screen.height);
+        Vector3 direction = transform.rotation * new Vector3(v.x * tan * aspect, v.y * tan, 1);
+        return new Ray(transform.position + direction * 0.3f, direction);
+    }
+
+    public Vector3 ScreenToViewportPoint(Vector3 position)
+    {
+        return new Vector3((position.x / Screen.width - rect.x) / rect.width, (position.y / Screen.height - rect.y) / rect.height, position.z);
+    }
+}
+
+[Flags]
+public enum DepthTextureMode
+{
+    None = 0,
+    Depth = 1,
+    DepthNormals = 2,
+    MotionVectors = 4,
+}
+
+/// <summary>Keeps the particles last set; <see cref="particleCount"/> and GetParticles read them back.</summary>
+public class ParticleSystem : Component
+{
+    private Particle[] particles = new Particle[0];
+
+    public int particleCount => particles.Length;
+    public void SetParticles(Particle[] particles, int size) => this.particles = particles.Take(size).ToArray();
+    public void Clear() => particles = new Particle[0];
+
+    public int GetParticles(Particle[] particles)
+    {
+        int n = Math.Min(particles.Length, this.particles.Length);
+        Array.Copy(this.particles, particles, n);
+        return n;
+    }
+
+    /// <summary>One particle; startSize and startSize3D share storage, as in Unity.</summary>
+    public struct Particle
+    {
+        public Vector3 position { get; set; }
+        public Vector3 velocity { get; set; }
+        public Vector3 rotation3D { get; set; }
+        public Vector3 startSize3D { get; set; }
+        public Color32 startColor { get; set; }
+        public float remainingLifetime { get; set; }
+        public float startLifetime { get; set; }
+
+        /// <summary>x of startSize3D; setting it sets all three.</summary>
+        public float startSize { get => startSize3D.x; set => startSize3D = new Vector3(value, value, value); }
+    }
+}
+
+/// <summary>Base renderer: an enabled flag and a material.</summary>
+public class Renderer : Component
+{
+    private bool ownMaterial;
+
+    [field: SerializeField] public bool enabled { get; set; } = true;
+    [field: SerializeField] public Material sharedMaterial { get; set; }
+
+    /// <summary>This renderer's own material: the first read replaces the shared one with a copy, as Unity.</summary>
+    public Material material
+    {
+        get
+        {
+            if (!ownMaterial && sharedMaterial != null)
+                sharedMaterial = new Material(sharedMaterial);
+            ownMaterial = true;
+            return sharedMaterial;
+        }
+        set => (sharedMaterial, ownMaterial) = (value, true);
+    }
+}
+
+public class MeshRenderer : Renderer
+{
+}
+
+/// <summary>Line through positionCount points (2 by default).</summary>
+public class LineRenderer : Renderer
+{
+    [SerializeField] private Vector3[] m_Positions = new Vector3[2];
+
+    public int positionCount { get => m_Positions.Length; set => Array.Resize(ref m_Positions, value); }
+    public Vector3 GetPosition(int index) => m_Positions[index];
+    [field: SerializeField] public float startWidth { get; set; } = 1;
+    [field: SerializeField] public float endWidth { get; set; } = 1;
+    [field: SerializeField] public Color startColor { get; set; } = Color.white;
+    [field: SerializeField] public Color endColor { get; set; } = Color.white;
+    [field: SerializeField] public Gradient colorGradient { get; set; } = new();
+    [field: SerializeField] public bool useWorldSpace { get; set; } = true;
+
+    /// <summary>An index outside positionCount is logged as an error and ignored, as in Unity.</summary>
+    public void SetPosition(int index, Vector3 position)
+    {
+        if (index >= 0 && index < m_Positions.Length)
+            m_Positions[index] = position;
+        else
+            Debug.LogError("LineRenderer.SetPosition index out of bounds!");
+    }
+}
+
+/// <summary>Colour and alpha keys; nothing is evaluated.</summary>
+[Serializable]
+public class Gradient
+{
+    [field: SerializeField] public GradientColorKey[] colorKeys { get; set; }
+    [field: SerializeField] public GradientAlphaKey[] alphaKeys { get; set; }
+    public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) => (this.colorKeys, this.alphaKeys) = (colorKeys, alphaKeys);
+}
+
+public struct GradientColorKey
+{
+    public Color color;
+    public float time;
+}
+
+public struct GradientAlphaKey
+{
+    public float alpha;
+    public float time;
+}
+
+/// <summary>A shader, a colour (white by default) and a main texture.</summary>
+public class Material : Object
+{
+    public Material(Shader shader) => this.shader = shader;
+
+    /// <summary>Copies source's shader, colour, texture and name.</summary>
+    public Material(Material source) => (shader, color, mainTexture, objectName) = (source.shader, source.color, source.mainTexture, source.objectName);
+
+    public Shader shader { get; set; }
+    public Color color { get; set; } = Color.white;
+    public Texture mainTexture { get; set; }
+}
+
+/// <summary>Only a name here.</summary>
+public class Shader : Object
+{
+    private Shader()
+    {
+    }
+
+    public static Shader Find(string name) => new Shader { objectName = name };
+}
+
+public class Texture : Object
+{
+    public int width { get; set; }
+    public int height { get; set; }
+}
+
+public class Texture2D : Texture
+{
+    public Texture2D(int width, int height) => (this.width, this.height) = (width, height);
+}
+
+/// <summary>A region of a texture.</summary>
+public class Sprite : Object
+{
+    private Sprite()
+    {
+    }
+
+    public Texture2D texture { get; private set; }
+    public Rect rect { get; private set; }
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+}
+
+/// <summary>Text or bytes; the byte[] constructor is for files read at run time.</summary>
+public class TextAsset : Object
+{
+    public TextAsset(string text) => bytes = Encoding.UTF8.GetBytes(text);
+    public TextAsset(byte[] bytes) => this.bytes = bytes;
+    public byte[] bytes { get; }
+    public string text => Encoding.UTF8.GetString(bytes);
+}
+
+/// <summary>Keeps the parameters it is given; nothing is animated.</summary>
+public class Animator : Behaviour
+{
+    private readonly Dictionary<string, object> parameters = new();
+
+    public void SetBool(string name, bool value) => parameters[name] = value;
+    public bool GetBool(string name) => parameters.GetValueOrDefault(name) is true;
+    public void SetFloat(string name, float value) => parameters[name] = value;
+}
+
+/// <summary>Fades and locks a UI subtree: blocksRaycasts false stops the Host's clicks, interactable false disables Selectables.</summary>
+public class CanvasGroup : Behaviour
+{
+    [field: SerializeField] public float alpha { get; set; } = 1;
+    [field: SerializeField] public bool blocksRaycasts { get; set; } = true;
+    [field: SerializeField] public bool interactable { get; set; } = true;
+}

@@ -1,0 +1,194 @@
+// Stand-in for UnityEngine.UI (Unity can't run here): only what the project calls. Nothing is
+// drawn; values and events behave as in Unity.
+using System;
+using System.Linq;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI;
+
+/// <summary>A control the user can operate.</summary>
+public class Selectable : UIBehaviour
+{
+    [field: SerializeField] public bool interactable { get; set; } = true;
+
+    /// <summary>interactable, and no enabled CanvasGroup on this object or a parent forbids interaction.</summary>
+    public virtual bool IsInteractable()
+    {
+        for (Transform t = transform; t != null; t = t.parent)
+        {
+            if (t.gameObject.components.OfType<CanvasGroup>().Any(g => g.enabled && !g.interactable))
+                return false;
+        }
+        return interactable;
+    }
+
+    internal bool TakesClick(PointerEventData eventData) => eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable();
+}
+
+public class Button : Selectable, IPointerClickHandler
+{
+    [field: SerializeField] public ButtonClickedEvent onClick { get; set; } = new();
+
+    /// <summary>A left click on an active, interactable button invokes onClick.</summary>
+    public virtual void OnPointerClick(PointerEventData eventData)
+    {
+        if (TakesClick(eventData))
+            onClick.Invoke();
+    }
+
+    [Serializable]
+    public class ButtonClickedEvent : UnityEvent
+    {
+    }
+}
+
+public class Toggle : Selectable, IPointerClickHandler
+{
+    [SerializeField] private bool m_IsOn;
+    public ToggleEvent onValueChanged = new();
+
+    /// <summary>Setting a different value raises onValueChanged; the same value does nothing.</summary>
+    public bool isOn { get => m_IsOn; set => Set(value, true); }
+    public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+
+    private void Set(bool value, bool notify)
+    {
+        if (m_IsOn == value)
+            return;
+        m_IsOn = value;
+        if (notify)
+            onValueChanged.Invoke(value);
+    }
+
+    /// <summary>A left click on an active, interactable toggle flips isOn.</summary>
+    public virtual void OnPointerClick(PointerEventData eventData)
+    {
+        if (TakesClick(eventData))
+            isOn = !isOn;
+    }
+
+    [Serializable]
+    public class ToggleEvent : UnityEvent<bool>
+    {
+    }
+}
+
+/// <summary>Value kept within [minValue, maxValue] (and whole with wholeNumbers); a change raises onValueChanged.</summary>
+public class Slider : Selectable, IPointerClickHandler
+{
+    [SerializeField] private float m_MinValue, m_MaxValue = 1, m_Value;
+    [SerializeField] private bool m_WholeNumbers;
+    [field: SerializeField] public SliderEvent onValueChanged { get; set; } = new();
+
+    public float value { get => m_Value; set => Set(value); }
+
+    public float minValue
+    {
+        get => m_MinValue;
+        set
+        {
+            m_MinValue = value;
+            Set(m_Value);
+        }
+    }
+
+    public float maxValue
+    {
+        get => m_MaxValue;
+        set
+        {
+            m_MaxValue = value;
+            Set(m_Value);
+        }
+    }
+
+    public bool wholeNumbers
+    {
+        get => m_WholeNumbers;
+        set
+        {
+            m_WholeNumbers = value;
+            Set(m_Value);
+        }
+    }
+
+    /// <summary>
+    /// Stands in for pressing on the slider's track (there is no layout here): a left click at
+    /// position.x = X puts the value at X percent of the range, as a user moving the handle would.
+    /// </summary>
+    public virtual void OnPointerClick(PointerEventData eventData)
+    {
+        if (TakesClick(eventData))
+            value = m_MinValue + (m_MaxValue - m_MinValue) * Mathf.Clamp01(eventData.position.x / 100);
+    }
+
+    private void Set(float input)
+    {
+        float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+        v = m_WholeNumbers ? MathF.Round(v) : v;
+        if (m_Value == v)
+            return;
+        m_Value = v;
+        onValueChanged.Invoke(v);
+    }
+
+    [Serializable]
+    public class SliderEvent : UnityEvent<float>
+    {
+    }
+}
+
+/// <summary>Value in [0, 1]; a change raises onValueChanged.</summary>
+public class Scrollbar : Selectable
+{
+    [SerializeField] private float m_Value;
+    [field: SerializeField] public ScrollEvent onValueChanged { get; set; } = new();
+
+    public float value
+    {
+        get => m_Value;
+        set
+        {
+            if (m_Value == (value = Mathf.Clamp01(value)))
+                return;
+            m_Value = value;
+            onValueChanged.Invoke(value);
+        }
+    }
+
+    [Serializable]
+    public class ScrollEvent : UnityEvent<float>
+    {
+    }
+}
+
+/// <summary>Scroll position; with a verticalScrollbar, the position is the scrollbar's value.</summary>
+public class ScrollRect : UIBehaviour
+{
+    [SerializeField] private float m_VerticalPosition = 1;
+    [field: SerializeField] public Scrollbar verticalScrollbar { get; set; }
+
+    /// <summary>1 is the top, 0 the bottom.</summary>
+    public float verticalNormalizedPosition
+    {
+        get => verticalScrollbar != null ? verticalScrollbar.value : m_VerticalPosition;
+        set
+        {
+            m_VerticalPosition = value;
+            if (verticalScrollbar != null)
+                verticalScrollbar.value = value;
+        }
+    }
+}
+
+/// <summary>Base of drawn UI elements: a colour, white by default.</summary>
+public class Graphic : UIBehaviour
+{
+    [field: SerializeField] public virtual Color color { get; set; } = Color.white;
+}
+
+public class Image : Graphic
+{
+    [field: SerializeField] public Sprite sprite { get; set; }
+}

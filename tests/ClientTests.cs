@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Nano.Client;
+using PridaNix;
+using PridaNix.Core.Unity;
+using PridaNix.Transport.Comms;
+using Xunit;
+using Vector3 = UnityEngine.Vector3;
+
+namespace Tests
+{
+    /// <summary>The client's jobs against the stand-in server.</summary>
+    public class ClientTests
+    {
+        private readonly TestReporter reporter = new TestReporter();
+
+        private sealed class Connection : SimboxConnectionBase
+        {
+            public Connection(SimboxConnectionInfo info, IReporter reporter, string recordingPath = null) : base(info, reporter, recordingPath) { }
+
+            public Client UnityClient { get { return (Client)Client; } }
+
+            protected override ClientBase CreateClient() { return new Client(ConnectionImplementation.Transmitter, Reporter); }
+        }
+
+        private Connection Connect(ServerProcess server, string recordingPath = null)
+        {
+            return new Connection(new NetworkConnectionInfo("ethanol", IPAddress.Loopback, server.Port), reporter, recordingPath);
+        }
+
+        private static string Record(int frames)
+        {
+            string path = Path.GetTempFileName();
+            using (var server = new ServerProcess())
+            using (var connection = new Connection(new NetworkConnectionInfo("ethanol", IPAddress.Loopback, server.Port), new TestReporter(), path))
+            {
+                var frame = new UnitySimboxSyncBuffer<long>(7);
+                frame.Attach(connection.UnityClient);
+                connection.Start();
+                ServerProcess.WaitFor(() => frame.Count == 1 && frame.Data[0] >= frames, "frames");
+            }
+
+            return path;
+        }
+
+        [Fact]
+        public void ClientReceivesTypedStreamsAndRecordsTheSession()
+        {
+            string path = Path.GetTempFileName();
+            using (var server = new ServerProcess())
+            using (var connection = Connect(server, path))
+            {
+                var positions = new UnitySimboxSyncBuffer_UncompressHalf3ToVector3(1);
+                var types = new UnitySimboxSyncBuffer<ushort>(2);
+                var bonds = new UnitySimboxSyncBuffer<BondPair>(3);
+                positions.Attach(connection.UnityClient);
+                types.Attach(connection.UnityClient);
+                bonds.Attach(connection.UnityClient);
+                connection.Start();
+
+                ServerProcess.WaitFor(() => positions.Count == 9 && types.Count == 9 && bonds.Count == 8, "streams");
+                Assert.Equal(new ushort[] { 6, 6, 8, 1, 1, 1, 1, 1, 1 }, types.Data.Take(9));
+                Assert.Contains(bonds.Data.Take(8), b => b.A == 2 && b.B == 8);
+                Assert.InRange(positions.Data[2].x, -0.13f, -0.105f);
+                ServerProcess.WaitFor(() => connection.UnityClient.Variables.Variables.Count == 1, "variables");
+            }
+
+            Assert.True(new FileInfo(path).Length > 1000);
+        }
+
+        [Fact]
+        public void InputFieldsPullTheNearestAtom()
+        {
+            using (var server = new ServerProcess())
+            using (var connection = Connect(server))
+            {
+                var positions = new UnitySimboxSyncBuffer_UncompressHalf3ToVector3(1);
+                positions.Attach(connection.UnityClient);
+                connection.Start();
+                ServerProcess.WaitFor(() => positions.Count == 9, "positions");
+
+                var inputs = connection.UnityClient.InputFields;
+                inputs.Data[0] = new Vector3(-1f, 0.04f, 0f);
+                inputs.Count = 1;
+                connection.UnityClient.OutgoingStreams.Flush(1);
+
+                ServerProcess.WaitFor(() => positions.Data[8].x < -0.3f, "the hydroxyl hydrogen pulled");
+            }
+        }
+
+        [Fact]
+        public void PauseStepRestartAndPlayDriveTheSimulation()
+        {
+            using (var server = new ServerProcess())
+            using (var connection = Connect(server))
+            {
+                var frame = new UnitySimboxSyncBuffer<long>(7);
+                frame.Attach(connection.UnityClient);
+                connection.Start();
+                ServerProcess.WaitFor(() => frame.Count == 1 && frame.Data[0] > 3, "frames");
+
+                connection.UnityClient.SendPause();
+                Thread.Sleep(200);
+                long paused = frame.Data[0];
+                Thread.Sleep(200);
+                Assert.Equal(paused, frame.Data[0]);
+
+                connection.UnityClient.SendStep();
+                ServerProcess.WaitFor(() => frame.Data[0] == paused + 1, "one step");
+                connection.UnityClient.SendRestart();
+                connection.UnityClient.SendStep();
+                ServerProcess.WaitFor(() => frame.Data[0] == 0, "restart");
+
+                connection.UnityClient.SendPlay();
+                ServerProcess.WaitFor(() => frame.Data[0] > 3, "play");
+            }
+        }
+
+        [Fact]
+        public void ReplayDeliversTheRecordedFramesOneAtATimeAndEnds()
+        {
+            string path = Record(15);
+            var frames = new List<long>();
+            var ended = new ManualResetEvent(false);
+            var watch = Stopwatch.StartNew();
+
+            using (var connection = new Connection(new TrajactoryFileConnectionInfo(path), reporter))
+            {
+                var frame = new UnitySimboxSyncBuffer<long>(7);
+                frame.Attach(connection.UnityClient);
+                frame.Updated += buffer => frames.Add(buffer.Data[0]);
+                connection.ConnectionImplementation.Disconnected += (sender, e) => ended.Set();
+                connection.Start();
+
+                Assert.True(ended.WaitOne(10000));
+                Assert.Equal(SimulationClientState.NotConnected, connection.ConnectionImplementation.State);
+            }
+
+            Assert.True(frames.Count >= 10);
+            Assert.Equal(Enumerable.Range((int)frames[0], frames.Count).Select(i => (long)i), frames);
+            Assert.True(watch.ElapsedMilliseconds >= (frames.Count - 1) * 25);
+        }
+
+        [Fact]
+        public void MathUtilitiesCentreVectors()
+        {
+            var vectors = new[] { new Vector3(0, 0, 0), new Vector3(2, 4, 6) };
+
+            Assert.Equal(new Vector3(1, 2, 3), MathUtilities.GetCenter(vectors));
+            Assert.Equal(new[] { new Vector3(-1, -2, -3), new Vector3(1, 2, 3) }, MathUtilities.CenterAboutZero(vectors));
+        }
+    }
+
+    [Collection("Host")]
+    public class DiscoveryTests
+    {
+        [Fact]
+        public void SearchReportsAServerThatAnswersAndExpiresOneThatStops()
+        {
+            var discovered = new List<SimboxConnectionInfo>();
+            var expired = new List<SimboxConnectionInfo>();
+            var server = new ServerProcess();
+            SearchForConnections.DiscoveryAddress = IPAddress.Loopback;
+            SearchForConnections.DiscoveryPort = server.DiscoveryPort;
+            var search = new SearchForConnections(0, 100);
+            search.DeviceDiscovered += info => { lock (discovered) discovered.Add(info); };
+            search.DeviceExpired += info => { lock (expired) expired.Add(info); };
+            var expected = new NetworkConnectionInfo("ethanol", IPAddress.Loopback, server.Port);
+
+            search.BeginSearch();
+            try
+            {
+                ServerProcess.WaitFor(() => { lock (discovered) return discovered.Contains(expected); }, "discovery");
+                server.Dispose();
+                ServerProcess.WaitFor(() => { lock (expired) return expired.Contains(expected); }, "expiry");
+                Assert.Single(discovered);
+            }
+            finally
+            {
+                search.BeginEndSearch();
+            }
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+
+namespace Tests
+{
+    /// <summary>
+    /// The stand-in simulation server, started as its own process on free ports and killed on
+    /// dispose.
+    /// </summary>
+    public sealed class ServerProcess : IDisposable
+    {
+        private static int nextPort = 20000 + Environment.ProcessId % 1000 * 20;
+
+        public readonly int Port = Interlocked.Add(ref nextPort, 2);
+        public int DiscoveryPort { get { return Port + 1; } }
+        private readonly Process process;
+
+        public static string Root
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "PridaNix.sln"))) dir = dir.Parent;
+                return dir.FullName;
+            }
+        }
+
+        public ServerProcess(params string[] arguments)
+        {
+            string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
+            string dll = Path.Combine(Root, "stubs", "SimboxServer", "bin", configuration, "net10.0", "SimboxServer.dll");
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (string argument in new[] { dll, Path.Combine(Root, "stubs", "SimboxServer", "ethanol.xyz"), "--port", Port.ToString(), "--discovery-port", DiscoveryPort.ToString(), "hydroxyl=2,8" }) info.ArgumentList.Add(argument);
+            foreach (string argument in arguments) info.ArgumentList.Add(argument);
+
+            process = Process.Start(info);
+            string line;
+            while ((line = process.StandardOutput.ReadLine()) != null && !line.StartsWith("listening")) { }
+            if (line == null) throw new InvalidOperationException("server did not start: " + process.StandardError.ReadToEnd());
+            process.StandardOutput.ReadToEndAsync();
+            process.StandardError.ReadToEndAsync();
+        }
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.WaitForExit();
+        }
+
+        /// <summary>Polls until the condition holds, failing after ten seconds.</summary>
+        public static void WaitFor(Func<bool> condition, string what)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed.TotalSeconds > 10) throw new TimeoutException("waited for " + what);
+                Thread.Sleep(20);
+            }
+        }
+    }
+}
