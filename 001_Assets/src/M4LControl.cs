@@ -272,9 +272,10 @@ public class M4LControl : MonoBehaviour
 
     public void SelectAtomsOfElement(int element)
     {
-        // Cancelling first sets currentlySelected to null, so the following same-as-already check
-        // is always false here.
-        CancelSelection();
+        // Clearing currentlySelected first makes the following same-as-already check always false
+        // here. The highlight toggles are left as they are, so a toggle that selects an element
+        // stays on.
+        currentlySelected = null;
 
         var name = PeriodicTable.GetElementProperties((Element)element).Name;
 

@@ -109,6 +109,13 @@ namespace Nano.Client
                 {
                     while (true)
                     {
+                        // A pause raised by the receiver after Stop's ContinueReading would
+                        // otherwise wait here forever.
+                        if (this.shouldExit)
+                        {
+                            return;
+                        }
+
                         // Wait until read is unpaused, or we are exiting.
                         this.pauseReadEvent.WaitOne();
                         // Checked after the wait, so a Stop issued while paused exits without
