@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using Assets.Code;
 using Nano.Client;
 using PridaNix;
 using PridaNix.Core.Unity;
@@ -19,33 +20,9 @@ namespace Tests
     {
         private readonly TestReporter reporter = new TestReporter();
 
-        private sealed class Connection : SimboxConnectionBase
+        private SimboxConnection Connect(ServerProcess server, string recordingPath = null)
         {
-            public Connection(SimboxConnectionInfo info, IReporter reporter, string recordingPath = null) : base(info, reporter, recordingPath) { }
-
-            public Client UnityClient { get { return (Client)Client; } }
-
-            protected override ClientBase CreateClient() { return new Client(ConnectionImplementation.Transmitter, Reporter); }
-        }
-
-        private Connection Connect(ServerProcess server, string recordingPath = null)
-        {
-            return new Connection(new NetworkConnectionInfo("ethanol", IPAddress.Loopback, server.Port), reporter, recordingPath);
-        }
-
-        private static string Record(int frames)
-        {
-            string path = Path.GetTempFileName();
-            using (var server = new ServerProcess())
-            using (var connection = new Connection(new NetworkConnectionInfo("ethanol", IPAddress.Loopback, server.Port), new TestReporter(), path))
-            {
-                var frame = new UnitySimboxSyncBuffer<long>(7);
-                frame.Attach(connection.UnityClient);
-                connection.Start();
-                ServerProcess.WaitFor(() => frame.Count == 1 && frame.Data[0] >= frames, "frames");
-            }
-
-            return path;
+            return new SimboxConnection(new NetworkConnectionInfo("ethanol", IPAddress.Loopback, server.Port), reporter, recordingPath);
         }
 
         [Fact]
@@ -58,16 +35,16 @@ namespace Tests
                 var positions = new UnitySimboxSyncBuffer_UncompressHalf3ToVector3(1);
                 var types = new UnitySimboxSyncBuffer<ushort>(2);
                 var bonds = new UnitySimboxSyncBuffer<BondPair>(3);
-                positions.Attach(connection.UnityClient);
-                types.Attach(connection.UnityClient);
-                bonds.Attach(connection.UnityClient);
+                positions.Attach(((Client)connection.Client));
+                types.Attach(((Client)connection.Client));
+                bonds.Attach(((Client)connection.Client));
                 connection.Start();
 
                 ServerProcess.WaitFor(() => positions.Count == 9 && types.Count == 9 && bonds.Count == 8, "streams");
                 Assert.Equal(new ushort[] { 6, 6, 8, 1, 1, 1, 1, 1, 1 }, types.Data.Take(9));
                 Assert.Contains(bonds.Data.Take(8), b => b.A == 2 && b.B == 8);
                 Assert.InRange(positions.Data[2].x, -0.13f, -0.105f);
-                ServerProcess.WaitFor(() => connection.UnityClient.Variables.Variables.Count == 1, "variables");
+                ServerProcess.WaitFor(() => ((Client)connection.Client).Variables.Variables.Count == 1, "variables");
             }
 
             Assert.True(new FileInfo(path).Length > 1000);
@@ -80,14 +57,14 @@ namespace Tests
             using (var connection = Connect(server))
             {
                 var positions = new UnitySimboxSyncBuffer_UncompressHalf3ToVector3(1);
-                positions.Attach(connection.UnityClient);
+                positions.Attach(((Client)connection.Client));
                 connection.Start();
                 ServerProcess.WaitFor(() => positions.Count == 9, "positions");
 
-                var inputs = connection.UnityClient.InputFields;
+                var inputs = ((Client)connection.Client).InputFields;
                 inputs.Data[0] = new Vector3(-1f, 0.04f, 0f);
                 inputs.Count = 1;
-                connection.UnityClient.OutgoingStreams.Flush(1);
+                ((Client)connection.Client).OutgoingStreams.Flush(1);
 
                 ServerProcess.WaitFor(() => positions.Data[8].x < -0.3f, "the hydroxyl hydrogen pulled");
             }
@@ -100,23 +77,23 @@ namespace Tests
             using (var connection = Connect(server))
             {
                 var frame = new UnitySimboxSyncBuffer<long>(7);
-                frame.Attach(connection.UnityClient);
+                frame.Attach(((Client)connection.Client));
                 connection.Start();
                 ServerProcess.WaitFor(() => frame.Count == 1 && frame.Data[0] > 3, "frames");
 
-                connection.UnityClient.SendPause();
+                ((Client)connection.Client).SendPause();
                 Thread.Sleep(200);
                 long paused = frame.Data[0];
                 Thread.Sleep(200);
                 Assert.Equal(paused, frame.Data[0]);
 
-                connection.UnityClient.SendStep();
+                ((Client)connection.Client).SendStep();
                 ServerProcess.WaitFor(() => frame.Data[0] == paused + 1, "one step");
-                connection.UnityClient.SendRestart();
-                connection.UnityClient.SendStep();
+                ((Client)connection.Client).SendRestart();
+                ((Client)connection.Client).SendStep();
                 ServerProcess.WaitFor(() => frame.Data[0] == 0, "restart");
 
-                connection.UnityClient.SendPlay();
+                ((Client)connection.Client).SendPlay();
                 ServerProcess.WaitFor(() => frame.Data[0] > 3, "play");
             }
         }
@@ -124,15 +101,15 @@ namespace Tests
         [Fact]
         public void ReplayDeliversTheRecordedFramesOneAtATimeAndEnds()
         {
-            string path = Record(15);
+            string path = ServerProcess.Record(Path.GetTempFileName(), 15);
             var frames = new List<long>();
             var ended = new ManualResetEvent(false);
             var watch = Stopwatch.StartNew();
 
-            using (var connection = new Connection(new TrajactoryFileConnectionInfo(path), reporter))
+            using (var connection = new SimboxConnection(new TrajactoryFileConnectionInfo(path), reporter))
             {
                 var frame = new UnitySimboxSyncBuffer<long>(7);
-                frame.Attach(connection.UnityClient);
+                frame.Attach(((Client)connection.Client));
                 frame.Updated += buffer => frames.Add(buffer.Data[0]);
                 connection.ConnectionImplementation.Disconnected += (sender, e) => ended.Set();
                 connection.Start();

@@ -1,7 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Threading;
+using Assets.Code;
+using Nano.Client;
+using PridaNix.Core.Unity;
 
 namespace Tests
 {
@@ -47,6 +51,21 @@ namespace Tests
         {
             process.Kill();
             process.WaitForExit();
+        }
+
+        /// <summary>Records a session with a fresh server until its frame number reaches frames.</summary>
+        public static string Record(string path, int frames)
+        {
+            using (var server = new ServerProcess())
+            using (var connection = new SimboxConnection(new NetworkConnectionInfo("ethanol", IPAddress.Loopback, server.Port), new TestReporter(), path))
+            {
+                var frame = new UnitySimboxSyncBuffer<long>(7);
+                frame.Attach((Client)connection.Client);
+                connection.Start();
+                WaitFor(() => frame.Count == 1 && frame.Data[0] >= frames, "frames");
+            }
+
+            return path;
         }
 
         /// <summary>Polls until the condition holds, failing after ten seconds.</summary>
