@@ -17,11 +17,11 @@ namespace Tests
         public readonly List<string> Lines = new List<string>();
         public readonly List<string> Errors = new List<string>();
 
-        public void PrintNormal(Direction direction, object ident, string message, params object[] args) { Add(Lines, Helper.Format(message, args)); }
-        public void PrintError(Direction direction, object ident, string message, params object[] args) { Add(Errors, Helper.Format(message, args)); }
-        public void PrintError(string message, params object[] args) { Add(Errors, Helper.Format(message, args)); }
-        public void PrintEmphasized(string message, params object[] args) { Add(Lines, Helper.Format(message, args)); }
-        public void PrintException(Exception exception, string message, params object[] args) { Add(Errors, Helper.Format(message, args) + " " + exception.Message); }
+        public void PrintNormal(Direction direction, object ident, string message, params object[] args) { Add(Lines, Helper.FormatLine(direction, ident, message, args)); }
+        public void PrintError(Direction direction, object ident, string message, params object[] args) { Add(Errors, Helper.FormatLine(direction, ident, message, args)); }
+        public void PrintError(string message, params object[] args) { Add(Errors, Helper.FormatLine(Direction.None, null, message, args)); }
+        public void PrintEmphasized(string message, params object[] args) { Add(Lines, Helper.FormatLine(Direction.None, null, message, args)); }
+        public void PrintException(Exception exception, string message, params object[] args) { Add(Errors, Helper.FormatLine(Direction.None, null, message, args) + " " + exception.Message); }
         public void PrintOscPackets(Direction direction, params OscPacket[] packets) { }
 
         private static void Add(List<string> list, string line) { lock (list) list.Add(line); }

@@ -208,7 +208,7 @@ namespace Tests
         [Fact]
         public void LogLinesWithMorePlaceholdersThanValuesStillPrint()
         {
-            Assert.Equal("[3 Streams]", Helper.Format("[{0} Streams]{1}", 3));
+            Assert.Equal("<- [server] [3 Streams]", Helper.FormatLine(Direction.Incoming, "server", "[{0} Streams]{1}", 3));
         }
     }
 }
