@@ -124,6 +124,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ConnectingToNoServerReportsItAndStaysDisconnected()
+        {
+            int port;
+            using (var server = new ServerProcess()) port = server.Port;
+            var connection = new SimboxConnection(new NetworkConnectionInfo("gone", IPAddress.Loopback, port), reporter);
+
+            connection.Start();
+            ServerProcess.WaitFor(() => { lock (reporter.Errors) return reporter.Errors.Contains("Could not connect to server"); }, "the failure reported");
+            Assert.Equal(SimulationClientState.NotConnected, connection.ConnectionImplementation.State);
+            connection.Dispose();
+        }
+
+        [Fact]
         public void MathUtilitiesCentreVectors()
         {
             var vectors = new[] { new Vector3(0, 0, 0), new Vector3(2, 4, 6) };

@@ -50,6 +50,7 @@ namespace Tests
 
             client.Broadcast(TransportPacketPriority.Critical, null, Commands.JoinStream.Request(9));
             Assert.Contains("9", (string)Last(client, CommandState.Failed)[2]);
+            Assert.Equal(SimboxExceptionType.InvalidOperation, Assert.Throws<SimboxException>(() => agent.Flush(9)).Type);
         }
 
         [Fact]
@@ -70,6 +71,18 @@ namespace Tests
             Assert.Equal(1, data.Count);
             Assert.Equal(-2f, (float)data.Data[0].Y);
             Assert.Empty(reporter.Errors);
+        }
+
+        [Fact]
+        public void DataForAStreamWithoutItsFormatIsDroppedAndReported()
+        {
+            var server = MemoryLink.Pair(out var client);
+            var incoming = new TestIncomingAgent(client, reporter);
+            byte[] packet = { 5, 0, 2, 0, 0, 0, 1, 0 };
+
+            incoming.OnDataPacket(server.Endpoint, 5, packet, 0, packet.Length);
+
+            Assert.Contains(reporter.Errors, line => line.Contains("unknown stream"));
         }
 
         [Fact]

@@ -11,27 +11,27 @@ public sealed class SerializeField : Attribute
 }
 
 [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-public class HeaderAttribute(string header) : Attribute
+public class HeaderAttribute : Attribute
 {
-    public readonly string header = header;
+    public HeaderAttribute(string header)
+    {
+    }
 }
 
 [AttributeUsage(AttributeTargets.Field)]
-public sealed class RangeAttribute(float min, float max) : Attribute
+public sealed class RangeAttribute : Attribute
 {
-    public readonly float min = min, max = max;
+    public RangeAttribute(float min, float max)
+    {
+    }
 }
 
 [AttributeUsage(AttributeTargets.Field)]
-public sealed class TextAreaAttribute(int minLines, int maxLines) : Attribute
+public sealed class TextAreaAttribute : Attribute
 {
-    public readonly int minLines = minLines, maxLines = maxLines;
-}
-
-[AttributeUsage(AttributeTargets.Field)]
-public class TooltipAttribute(string tooltip) : Attribute
-{
-    public readonly string tooltip = tooltip;
+    public TextAreaAttribute(int minLines, int maxLines)
+    {
+    }
 }
 
 [AttributeUsage(AttributeTargets.Class)]
@@ -43,7 +43,9 @@ public sealed class CreateAssetMenuAttribute : Attribute
 }
 
 [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-public sealed class ContextMenu(string itemName) : Attribute
+public sealed class ContextMenu : Attribute
 {
-    public readonly string menuItem = itemName;
+    public ContextMenu(string itemName)
+    {
+    }
 }

@@ -76,7 +76,6 @@ public class Component : Object
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
     public T GetComponent<T>() => gameObject.GetComponent<T>();
-    public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 }
 
@@ -112,7 +111,7 @@ public class MonoBehaviour : Behaviour
 
     /// <summary>
     /// Runs routine at once up to its first yield, then after each frame's Updates. It may yield
-    /// null (next frame), a WaitForSeconds, or a Coroutine (resumes as soon as that one ends).
+    /// null (next frame) or a Coroutine (resumes as soon as that one ends).
     /// </summary>
     public Coroutine StartCoroutine(IEnumerator routine)
     {
@@ -134,28 +133,14 @@ public class MonoBehaviour : Behaviour
     }
 }
 
-/// <summary>Base of what a coroutine may yield.</summary>
-public class YieldInstruction
-{
-}
-
-/// <summary>Resumes the coroutine once this many seconds of game time have passed.</summary>
-public sealed class WaitForSeconds : YieldInstruction
-{
-    internal readonly float seconds;
-
-    public WaitForSeconds(float seconds) => this.seconds = seconds;
-}
-
 /// <summary>A running coroutine; yielding it waits until it has finished.</summary>
-public sealed class Coroutine : YieldInstruction
+public sealed class Coroutine
 {
     internal MonoBehaviour owner;
     internal IEnumerator routine;
     internal bool done;
     internal Coroutine waitingOn;
     internal int resumeFrame;
-    internal float resumeTime;
 
     internal Coroutine()
     {
@@ -187,7 +172,6 @@ public sealed class Coroutine : YieldInstruction
             }
             waitingOn = routine.Current as Coroutine;
             resumeFrame = Time.frameCount + 1;
-            resumeTime = routine.Current is WaitForSeconds wait ? Time.time + wait.seconds : 0;
             if (waitingOn?.done != true)
                 return;
         }
@@ -201,7 +185,7 @@ public sealed class Coroutine : YieldInstruction
 }
 
 /// <summary>Position, rotation and scale relative to the parent; world values follow the parent chain.</summary>
-public class Transform : Component, IEnumerable
+public class Transform : Component
 {
     [SerializeField] private Vector3 m_LocalPosition;
     [SerializeField] private Quaternion m_LocalRotation = Quaternion.identity;
@@ -233,8 +217,6 @@ public class Transform : Component, IEnumerable
     public Vector3 lossyScale => parentT is null ? m_LocalScale : Vector3.Scale(parentT.lossyScale, m_LocalScale);
     public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
     public Vector3 forward => rotation * Vector3.forward;
-    public Vector3 up => rotation * Vector3.up;
-    public Vector3 right => rotation * Vector3.right;
 
     public Vector3 TransformPoint(Vector3 position)
     {
@@ -249,11 +231,9 @@ public class Transform : Component, IEnumerable
     }
 
     public void LookAt(Vector3 worldPosition, Vector3 worldUp) => rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
-    public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 
     /// <summary>Setting it is SetParent(value, true).</summary>
     public Transform parent { get => parentT; set => SetParent(value, true); }
-    public void SetParent(Transform parent) => SetParent(parent, true);
 
     /// <summary>Reparents; with worldPositionStays the world position, rotation and scale are kept.</summary>
     public void SetParent(Transform parent, bool worldPositionStays)
@@ -272,9 +252,6 @@ public class Transform : Component, IEnumerable
         parentT = parent;
         parent?.children.Add(this);
     }
-
-    public int childCount => children.Count;
-    public Transform GetChild(int index) => children[index];
 
     /// <summary>Enumerates the direct children.</summary>
     public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();

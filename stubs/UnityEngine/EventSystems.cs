@@ -5,12 +5,7 @@ using System.Linq;
 
 namespace UnityEngine.EventSystems;
 
-/// <summary>Base of the UI components.</summary>
-public abstract class UIBehaviour : MonoBehaviour
-{
-}
-
-public class EventSystem : UIBehaviour
+public class EventSystem : MonoBehaviour
 {
     /// <summary>The first enabled EventSystem on an active object, or null.</summary>
     public static EventSystem current => Object.FindObjectsOfType<EventSystem>().FirstOrDefault(e => e.enabled);
@@ -36,8 +31,6 @@ public class PointerEventData
     public enum InputButton
     {
         Left,
-        Right,
-        Middle,
     }
 }
 
@@ -46,12 +39,8 @@ public struct RaycastResult
     public GameObject gameObject { get; set; }
 }
 
-public interface IEventSystemHandler
-{
-}
-
 /// <summary>Gets the Host's clicks on its GameObject.</summary>
-public interface IPointerClickHandler : IEventSystemHandler
+public interface IPointerClickHandler
 {
     void OnPointerClick(PointerEventData eventData);
 }

@@ -20,9 +20,6 @@ public abstract class UnityEventBase
 
     internal abstract Type CallType { get; }
 
-    /// <summary>Removes the runtime listeners; persistent ones stay, as in Unity.</summary>
-    public void RemoveAllListeners() => runtime.Clear();
-
     internal Delegate[] Calls() => persistent.Concat(runtime).ToArray();
 }
 
@@ -31,7 +28,6 @@ public class UnityEvent : UnityEventBase
 {
     internal override Type CallType => typeof(UnityAction);
     public void AddListener(UnityAction call) => runtime.Add(call);
-    public void RemoveListener(UnityAction call) => runtime.Remove(call);
 
     public void Invoke()
     {
@@ -45,7 +41,6 @@ public class UnityEvent<T0> : UnityEventBase
 {
     internal override Type CallType => typeof(UnityAction<T0>);
     public void AddListener(UnityAction<T0> call) => runtime.Add(call);
-    public void RemoveListener(UnityAction<T0> call) => runtime.Remove(call);
 
     /// <summary>Listeners added without a parameter (see Host.AddPersistentListener) are called without the value.</summary>
     public void Invoke(T0 arg0)

@@ -5,10 +5,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine;
 
-/// <summary>Keyboard and pointer state of the current frame; pointer buttons are keys Mouse0..Mouse2.</summary>
+/// <summary>Keyboard and pointer state of the current frame; pointer button N is key Mouse0 + N.</summary>
 public static class Input
 {
-    private static readonly HashSet<KeyCode> held = new(), down = new(), up = new();
+    private static readonly HashSet<KeyCode> held = new(), down = new();
     private static readonly List<(KeyCode Key, bool Hold)> pending = new List<(KeyCode, bool)>();
     private static Vector3 pointerDelta;
     private static float scroll;
@@ -16,10 +16,8 @@ public static class Input
     internal static float pendingScroll;
 
     public static bool GetKey(KeyCode key) => held.Contains(key);
-    public static bool GetKeyDown(KeyCode key) => down.Contains(key);
     public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
     public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
-    public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
     public static Vector3 mousePosition { get; private set; }
     public static int touchCount => 0;
     public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
@@ -39,7 +37,6 @@ public static class Input
     internal static void NextFrame()
     {
         down.Clear();
-        up.Clear();
         var changed = new HashSet<KeyCode>();
         pending.RemoveAll(e => changed.Add(e.Key) && Apply(e.Key, e.Hold));
         (pointerDelta, mousePosition) = (pendingPointer - mousePosition, pendingPointer);
@@ -48,8 +45,10 @@ public static class Input
 
     private static bool Apply(KeyCode key, bool hold)
     {
-        if (hold ? held.Add(key) : held.Remove(key))
-            (hold ? down : up).Add(key);
+        if (!hold)
+            held.Remove(key);
+        else if (held.Add(key))
+            down.Add(key);
         return true;
     }
 
@@ -74,17 +73,6 @@ public struct Touch
 /// <summary>Keys, with Unity's values.</summary>
 public enum KeyCode
 {
-    None = 0,
-    Return = 13,
     Escape = 27,
-    Space = 32,
-    Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-    A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-    UpArrow = 273,
-    DownArrow = 274,
-    RightArrow = 275,
-    LeftArrow = 276,
     Mouse0 = 323,
-    Mouse1 = 324,
-    Mouse2 = 325,
 }

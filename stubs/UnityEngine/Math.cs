@@ -13,26 +13,14 @@ public struct Vector2
     public Vector2(float x, float y) => (this.x, this.y) = (x, y);
 
     public static Vector2 zero => new(0, 0);
-    public static Vector2 one => new(1, 1);
-    public static Vector2 up => new(0, 1);
-    public static Vector2 down => new(0, -1);
-    public static Vector2 left => new(-1, 0);
-    public static Vector2 right => new(1, 0);
     public float sqrMagnitude => x * x + y * y;
     public float magnitude => MathF.Sqrt(sqrMagnitude);
-    public Vector2 normalized => ((Vector3)this).normalized;
-    public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
-    public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-    public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-    public static Vector2 operator -(Vector2 a) => new(-a.x, -a.y);
     public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
-    public static Vector2 operator *(float d, Vector2 a) => a * d;
     public static Vector2 operator /(Vector2 a, float d) => new(a.x / d, a.y / d);
     public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
     public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
 }
 
 /// <summary>3D vector. Only the three float fields, so streams can copy it as raw memory.</summary>
@@ -159,8 +147,6 @@ public struct Quaternion
         return new Quaternion(a * s, b * s, c * s, d * s);
     }
 
-    public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-
     /// <summary>The shortest rotation that turns fromDirection onto toDirection.</summary>
     public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
     {
@@ -210,7 +196,6 @@ public struct Quaternion
 /// <summary>Float helpers with Unity's semantics (Clamp never throws, Lerp clamps t).</summary>
 public static class Mathf
 {
-    public const float PI = MathF.PI;
     public const float Infinity = float.PositiveInfinity;
     public const float Deg2Rad = MathF.PI / 180f;
     public const float Rad2Deg = 180f / MathF.PI;
@@ -218,14 +203,10 @@ public static class Mathf
     public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
     public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
     public static float Clamp01(float value) => Clamp(value, 0, 1);
-    public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-    public static float Min(float a, float b) => a < b ? a : b;
     public static int Min(int a, int b) => a < b ? a : b;
-    public static float Max(float a, float b) => a > b ? a : b;
     public static int Max(int a, int b) => a > b ? a : b;
     public static float Abs(float f) => MathF.Abs(f);
     public static float Pow(float f, float p) => MathF.Pow(f, p);
-    public static float Sqrt(float f) => MathF.Sqrt(f);
     public static bool Approximately(float a, float b) => MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), 1e-44f);
 
     /// <summary>
@@ -247,7 +228,7 @@ public static class Mathf
     }
 }
 
-/// <summary>Rectangle; setting xMin/yMin keeps xMax/yMax, as Unity.</summary>
+/// <summary>Rectangle; setting xMin keeps xMax, as Unity.</summary>
 [Serializable]
 public struct Rect
 {
@@ -256,9 +237,6 @@ public struct Rect
     public Rect(float x, float y, float width, float height) => (this.x, this.y, this.width, this.height) = (x, y, width, height);
 
     public float xMin { get => x; set => (x, width) = (value, x + width - value); }
-    public float yMin { get => y; set => (y, height) = (value, y + height - value); }
-    public float xMax { get => x + width; set => width = value - x; }
-    public float yMax { get => y + height; set => height = value - y; }
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
 }
 
@@ -271,8 +249,6 @@ public struct Color
     public Color(float r, float g, float b, float a = 1) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
 
     public static Color white => new(1, 1, 1);
-    public static Color black => new(0, 0, 0);
-    public static Color clear => new(0, 0, 0, 0);
     public static implicit operator Color(Color32 c) => new(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
     public static implicit operator Color32(Color c) => new(Byte(c.r), Byte(c.g), Byte(c.b), Byte(c.a));
     private static byte Byte(float f) => (byte)MathF.Round(Mathf.Clamp01(f) * 255f);

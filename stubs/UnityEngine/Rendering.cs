@@ -1,9 +1,7 @@
 // Stand-in for UnityEngine's rendering types (Unity can't run here): only what the project calls.
 // Nothing is drawn; renderers keep what they are given so it can be read back.
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine;
 
@@ -36,13 +34,10 @@ public class Camera : Behaviour
 [Flags]
 public enum DepthTextureMode
 {
-    None = 0,
     Depth = 1,
-    DepthNormals = 2,
-    MotionVectors = 4,
 }
 
-/// <summary>Keeps the particles last set; <see cref="particleCount"/> and GetParticles read them back.</summary>
+/// <summary>Keeps the particles last set; <see cref="particleCount"/> reads them back.</summary>
 public class ParticleSystem : Component
 {
     private Particle[] particles = new Particle[0];
@@ -50,13 +45,6 @@ public class ParticleSystem : Component
     public int particleCount => particles.Length;
     public void SetParticles(Particle[] particles, int size) => this.particles = particles.Take(size).ToArray();
     public void Clear() => particles = new Particle[0];
-
-    public int GetParticles(Particle[] particles)
-    {
-        int n = Math.Min(particles.Length, this.particles.Length);
-        Array.Copy(this.particles, particles, n);
-        return n;
-    }
 
     /// <summary>One particle; startSize and startSize3D share storage, as in Unity.</summary>
     public struct Particle
@@ -74,26 +62,10 @@ public class ParticleSystem : Component
     }
 }
 
-/// <summary>Base renderer: an enabled flag and a material.</summary>
+/// <summary>Base renderer: a material.</summary>
 public class Renderer : Component
 {
-    private bool ownMaterial;
-
-    [field: SerializeField] public bool enabled { get; set; } = true;
     [field: SerializeField] public Material sharedMaterial { get; set; }
-
-    /// <summary>This renderer's own material: the first read replaces the shared one with a copy, as Unity.</summary>
-    public Material material
-    {
-        get
-        {
-            if (!ownMaterial && sharedMaterial != null)
-                sharedMaterial = new Material(sharedMaterial);
-            ownMaterial = true;
-            return sharedMaterial;
-        }
-        set => (sharedMaterial, ownMaterial) = (value, true);
-    }
 }
 
 public class MeshRenderer : Renderer
@@ -106,13 +78,11 @@ public class LineRenderer : Renderer
     [SerializeField] private Vector3[] m_Positions = new Vector3[2];
 
     public int positionCount { get => m_Positions.Length; set => Array.Resize(ref m_Positions, value); }
-    public Vector3 GetPosition(int index) => m_Positions[index];
     [field: SerializeField] public float startWidth { get; set; } = 1;
     [field: SerializeField] public float endWidth { get; set; } = 1;
     [field: SerializeField] public Color startColor { get; set; } = Color.white;
     [field: SerializeField] public Color endColor { get; set; } = Color.white;
     [field: SerializeField] public Gradient colorGradient { get; set; } = new();
-    [field: SerializeField] public bool useWorldSpace { get; set; } = true;
 
     /// <summary>An index outside positionCount is logged as an error and ignored, as in Unity.</summary>
     public void SetPosition(int index, Vector3 position)
@@ -124,13 +94,13 @@ public class LineRenderer : Renderer
     }
 }
 
-/// <summary>Colour and alpha keys; nothing is evaluated.</summary>
+/// <summary>Nothing is evaluated, so the keys are not kept.</summary>
 [Serializable]
 public class Gradient
 {
-    [field: SerializeField] public GradientColorKey[] colorKeys { get; set; }
-    [field: SerializeField] public GradientAlphaKey[] alphaKeys { get; set; }
-    public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) => (this.colorKeys, this.alphaKeys) = (colorKeys, alphaKeys);
+    public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
+    {
+    }
 }
 
 public struct GradientColorKey
@@ -145,15 +115,13 @@ public struct GradientAlphaKey
     public float time;
 }
 
-/// <summary>A shader, a colour (white by default) and a main texture.</summary>
+/// <summary>A colour (white by default) and a main texture; the shader is not kept.</summary>
 public class Material : Object
 {
-    public Material(Shader shader) => this.shader = shader;
+    public Material(Shader shader)
+    {
+    }
 
-    /// <summary>Copies source's shader, colour, texture and name.</summary>
-    public Material(Material source) => (shader, color, mainTexture, objectName) = (source.shader, source.color, source.mainTexture, source.objectName);
-
-    public Shader shader { get; set; }
     public Color color { get; set; } = Color.white;
     public Texture mainTexture { get; set; }
 }
@@ -170,44 +138,38 @@ public class Shader : Object
 
 public class Texture : Object
 {
-    public int width { get; set; }
-    public int height { get; set; }
 }
 
 public class Texture2D : Texture
 {
-    public Texture2D(int width, int height) => (this.width, this.height) = (width, height);
+    public Texture2D(int width, int height)
+    {
+    }
 }
 
-/// <summary>A region of a texture.</summary>
+/// <summary>A region of a texture; only its name is kept.</summary>
 public class Sprite : Object
 {
     private Sprite()
     {
     }
 
-    public Texture2D texture { get; private set; }
-    public Rect rect { get; private set; }
-    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
 }
 
-/// <summary>Text or bytes; the byte[] constructor is for files read at run time.</summary>
+/// <summary>Bytes; the constructor is for files read at run time.</summary>
 public class TextAsset : Object
 {
-    public TextAsset(string text) => bytes = Encoding.UTF8.GetBytes(text);
     public TextAsset(byte[] bytes) => this.bytes = bytes;
     public byte[] bytes { get; }
-    public string text => Encoding.UTF8.GetString(bytes);
 }
 
-/// <summary>Keeps the parameters it is given; nothing is animated.</summary>
+/// <summary>Nothing is animated, so the parameters are not kept.</summary>
 public class Animator : Behaviour
 {
-    private readonly Dictionary<string, object> parameters = new();
-
-    public void SetBool(string name, bool value) => parameters[name] = value;
-    public bool GetBool(string name) => parameters.GetValueOrDefault(name) is true;
-    public void SetFloat(string name, float value) => parameters[name] = value;
+    public void SetBool(string name, bool value)
+    {
+    }
 }
 
 /// <summary>Fades and locks a UI subtree: blocksRaycasts false stops the Host's clicks, interactable false disables Selectables.</summary>

@@ -9,9 +9,6 @@ namespace UnityEngine;
 public static class Time
 {
     public static float deltaTime => 1f / 30;
-
-    /// <summary>Game time at the start of this frame (0 in the first frame).</summary>
-    public static float time { get; internal set; }
     public static int frameCount { get; internal set; }
 }
 
@@ -42,11 +39,10 @@ public static class Screen
     public static int height => 720;
 }
 
-/// <summary>Logs to <see cref="Host.Output"/>; warnings and errors get a prefix.</summary>
+/// <summary>Logs to <see cref="Host.Output"/>; errors get a prefix.</summary>
 public static class Debug
 {
     public static void Log(object message) => Host.Write(message?.ToString() ?? "Null");
-    public static void LogWarning(object message) => Host.Write("Warning: " + message);
     public static void LogError(object message) => Host.Write("Error: " + message);
     public static void LogError(object message, Object context) => LogError(message);
 }

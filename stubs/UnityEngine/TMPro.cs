@@ -50,7 +50,7 @@ public abstract class TMP_Text : Graphic
                     link.linkText += s[i];
             }
         }
-        return new TMP_TextInfo { text = s, linkInfo = links.ToArray(), linkCount = links.Count };
+        return new TMP_TextInfo { text = s, linkInfo = links.ToArray() };
     }
 }
 
@@ -62,7 +62,6 @@ public class TMP_TextInfo
 {
     internal string text;
     public TMP_LinkInfo[] linkInfo;
-    public int linkCount;
 }
 
 /// <summary>A link: its id and visible text, covering x from first to first + its text's length.</summary>

@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI;
 
 /// <summary>A control the user can operate.</summary>
-public class Selectable : UIBehaviour
+public class Selectable : MonoBehaviour
 {
     [field: SerializeField] public bool interactable { get; set; } = true;
 
@@ -49,16 +49,16 @@ public class Toggle : Selectable, IPointerClickHandler
     public ToggleEvent onValueChanged = new();
 
     /// <summary>Setting a different value raises onValueChanged; the same value does nothing.</summary>
-    public bool isOn { get => m_IsOn; set => Set(value, true); }
-    public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-    private void Set(bool value, bool notify)
+    public bool isOn
     {
-        if (m_IsOn == value)
-            return;
-        m_IsOn = value;
-        if (notify)
+        get => m_IsOn;
+        set
+        {
+            if (m_IsOn == value)
+                return;
+            m_IsOn = value;
             onValueChanged.Invoke(value);
+        }
     }
 
     /// <summary>A left click on an active, interactable toggle flips isOn.</summary>
@@ -74,11 +74,10 @@ public class Toggle : Selectable, IPointerClickHandler
     }
 }
 
-/// <summary>Value kept within [minValue, maxValue] (and whole with wholeNumbers); a change raises onValueChanged.</summary>
+/// <summary>Value kept within [minValue, maxValue]; a change raises onValueChanged.</summary>
 public class Slider : Selectable, IPointerClickHandler
 {
     [SerializeField] private float m_MinValue, m_MaxValue = 1, m_Value;
-    [SerializeField] private bool m_WholeNumbers;
     [field: SerializeField] public SliderEvent onValueChanged { get; set; } = new();
 
     public float value { get => m_Value; set => Set(value); }
@@ -103,16 +102,6 @@ public class Slider : Selectable, IPointerClickHandler
         }
     }
 
-    public bool wholeNumbers
-    {
-        get => m_WholeNumbers;
-        set
-        {
-            m_WholeNumbers = value;
-            Set(m_Value);
-        }
-    }
-
     /// <summary>
     /// Stands in for pressing on the slider's track (there is no layout here): a left click at
     /// position.x = X puts the value at X percent of the range, as a user moving the handle would.
@@ -126,7 +115,6 @@ public class Slider : Selectable, IPointerClickHandler
     private void Set(float input)
     {
         float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-        v = m_WholeNumbers ? MathF.Round(v) : v;
         if (m_Value == v)
             return;
         m_Value = v;
@@ -139,32 +127,16 @@ public class Slider : Selectable, IPointerClickHandler
     }
 }
 
-/// <summary>Value in [0, 1]; a change raises onValueChanged.</summary>
+/// <summary>Value in [0, 1].</summary>
 public class Scrollbar : Selectable
 {
     [SerializeField] private float m_Value;
-    [field: SerializeField] public ScrollEvent onValueChanged { get; set; } = new();
 
-    public float value
-    {
-        get => m_Value;
-        set
-        {
-            if (m_Value == (value = Mathf.Clamp01(value)))
-                return;
-            m_Value = value;
-            onValueChanged.Invoke(value);
-        }
-    }
-
-    [Serializable]
-    public class ScrollEvent : UnityEvent<float>
-    {
-    }
+    public float value { get => m_Value; set => m_Value = Mathf.Clamp01(value); }
 }
 
 /// <summary>Scroll position; with a verticalScrollbar, the position is the scrollbar's value.</summary>
-public class ScrollRect : UIBehaviour
+public class ScrollRect : MonoBehaviour
 {
     [SerializeField] private float m_VerticalPosition = 1;
     [field: SerializeField] public Scrollbar verticalScrollbar { get; set; }
@@ -183,7 +155,7 @@ public class ScrollRect : UIBehaviour
 }
 
 /// <summary>Base of drawn UI elements: a colour, white by default.</summary>
-public class Graphic : UIBehaviour
+public class Graphic : MonoBehaviour
 {
     [field: SerializeField] public virtual Color color { get; set; } = Color.white;
 }
