@@ -15,7 +15,7 @@ namespace Tests
     /// </summary>
     public sealed class ServerProcess : IDisposable
     {
-        private static int nextPort = 20000 + Environment.ProcessId % 1000 * 20;
+        private static int nextPort = 10000 + Environment.ProcessId % 1000 * 20;
 
         public readonly int Port = Interlocked.Add(ref nextPort, 2);
         public int DiscoveryPort { get { return Port + 1; } }
