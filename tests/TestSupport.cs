@@ -80,12 +80,7 @@ namespace Tests
         private void Send(OscPacket[] packets)
         {
             if (packets.Length == 0) return;
-            byte[] bundle = new OscBundle(packets).ToByteArray();
-            var frame = new MemoryStream();
-            frame.Write(BitConverter.GetBytes((ushort)0), 0, 2);
-            frame.Write(BitConverter.GetBytes(bundle.Length), 0, 4);
-            frame.Write(bundle, 0, bundle.Length);
-            byte[] bytes = frame.ToArray();
+            byte[] bytes = TransportPacketParser.FrameBundle(packets);
             Send(bytes, 0, bytes.Length);
         }
 

@@ -88,11 +88,7 @@ namespace SimboxServer
         {
             if (packets == null || packets.Length == 0) return;
 
-            byte[] bundle = new OscBundle(packets).ToByteArray();
-            byte[] data = new byte[6 + bundle.Length];
-            BitConverter.GetBytes((ushort)TransportPacketType.OscBundle).CopyTo(data, 0);
-            BitConverter.GetBytes(bundle.Length).CopyTo(data, 2);
-            bundle.CopyTo(data, 6);
+            byte[] data = TransportPacketParser.FrameBundle(packets);
             this.Send(endpoints, data, 0, data.Length);
         }
 

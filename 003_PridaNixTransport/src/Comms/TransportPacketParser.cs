@@ -51,6 +51,20 @@ namespace PridaNix.Transport.Comms
             return true;
         }
 
+        /// <summary>
+        /// The packets as one OSC bundle in a transport packet (id 0, int32 length, the bundle),
+        /// the form ProcessSinglePacket reads.
+        /// </summary>
+        public static byte[] FrameBundle(OscPacket[] packets)
+        {
+            byte[] bundle = new OscBundle(packets).ToByteArray();
+            byte[] data = new byte[HeaderSize + bundle.Length];
+            BitConverter.GetBytes((ushort)TransportPacketType.OscBundle).CopyTo(data, 0);
+            BitConverter.GetBytes(bundle.Length).CopyTo(data, 2);
+            bundle.CopyTo(data, HeaderSize);
+            return data;
+        }
+
         private static bool ReadFully(Stream stream, byte[] buffer, int index, int count)
         {
             while (count > 0)
