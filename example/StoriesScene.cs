@@ -78,7 +78,7 @@ namespace Example
                 "appstartCameraMidPointTransform", appStartMidPoint.transform,
                 "TopicHUD", topicHUD);
 
-            var storyPanel = BuildStoryPanel();
+            var storyPanel = BuildStoryPanel(control);
 
             // Molecule HUD; the renderer toggle must be its first Toggle.
             var moleculeHUD = Object("Molecule HUD", null, false);
@@ -197,12 +197,18 @@ namespace Example
             };
         }
 
-        private static StoryPanel BuildStoryPanel()
+        /// <summary>
+        /// The story panel; its scrollbar and its "Close Story" button report to the control's story
+        /// analytics.
+        /// </summary>
+        private static StoryPanel BuildStoryPanel(M4LControl control)
         {
             var panel = Add<StoryPanel>("Story Panel", null, false);
             var contextText = Text("Context Text", panel.gameObject);
             var stateIcon = Image("State Icon", panel.gameObject);
             var scrollbar = Add<Scrollbar>("Scrollbar", panel.gameObject);
+            Host.AddPersistentListener(scrollbar.onValueChanged, (Action<float>)control.StoryScrolled);
+            Button("Close Story", panel.gameObject, control.CloseStoryAnalytic);
             var scrollRect = Add<ScrollRect>("Scroll View", panel.gameObject);
             scrollRect.verticalScrollbar = scrollbar;
 
@@ -231,8 +237,9 @@ namespace Example
         }
 
         /// <summary>
-        /// The inactive template of the highlight group toggles: a Toggle (wired to Activate), then
-        /// UIClicks, so a click sees the toggle's new state.
+        /// The inactive template of the highlight group toggles: a Toggle, then UIClicks (wired to
+        /// Activate), so a click sees the toggle's new state and switching a toggle off in code
+        /// selects nothing.
         /// </summary>
         private static GameObject BuildHighlightToggle(GameObject parent, M4LControl control)
         {
@@ -240,7 +247,7 @@ namespace Example
             var toggle = template.AddComponent<Toggle>();
             var clicks = template.AddComponent<UIClicks>();
             var view = template.AddComponent<HighlightGroupToggle>();
-            Host.AddPersistentListener(toggle.onValueChanged, (Action)view.Activate);
+            Host.AddPersistentListener(clicks.onSingleClick, (Action)view.Activate);
             Set(view,
                 "control", control,
                 "toggle", toggle,

@@ -226,6 +226,23 @@ namespace Tests
             Run("click Highlight 1");
             Assert.Equal(new[] { 2, 8 }, interpolation.Selection.OrderBy(i => i));
             Assert.Equal(PlaybackInterpolateParticles.SelectionModeType.Group, interpolation.SelectionMode);
+            string screen = Print();
+            Assert.Contains("Highlight 0 toggle=off", screen);
+            Assert.Contains("Highlight 1 toggle=on", screen);
+
+            Run("click Highlight 1");
+            Assert.Null(interpolation.Selection);
+            Assert.Contains("Highlight 1 toggle=off", Print());
+        }
+
+        [Fact]
+        public void AStoryLinkSwitchesTheOtherHighlightTogglesOff()
+        {
+            EnterStory();
+            Run("click Highlight 1", "click Story Text 15");
+
+            Assert.Equal(new[] { 2 }, Find<PlaybackInterpolateParticles>("Interpolation").Selection);
+            Assert.Contains("Highlight 1 toggle=off", Print());
         }
 
         [Fact]
@@ -235,9 +252,14 @@ namespace Tests
             Run("click Story Text 15", "click Story Text 15");
             Assert.Contains("Sound Pop audio=1 plays", Print());
 
-            Run("click Cancel Selection");
-            Assert.Null(Find<PlaybackInterpolateParticles>("Interpolation").Selection);
-            Assert.Contains("Selection Text text=\"Select an atom\"", Print());
+            foreach (string select in new[] { "click Story Text 15", "click Highlight 0", "click Highlight 1" })
+            {
+                Run(select, "click Cancel Selection");
+                Assert.Null(Find<PlaybackInterpolateParticles>("Interpolation").Selection);
+                string screen = Print();
+                Assert.Contains("Selection Text text=\"Select an atom\"", screen);
+                Assert.DoesNotContain("toggle=on image", screen);
+            }
         }
 
         [Fact]
@@ -251,6 +273,17 @@ namespace Tests
             Assert.Equal("Ethanol", session["Molecule"]);
             Assert.True((float)session["Skeletal Duration"] > 0);
             Assert.Equal("Skeletal", Host.AnalyticsEvents.Single(e => e.Name == "Set Renderer").Parameters["Renderer"]);
+        }
+
+        [Fact]
+        public void ClosingAStoryReportsItsSession()
+        {
+            EnterStory();
+            Run("click Scrollbar 50", "click Close Story");
+
+            var story = Host.AnalyticsEvents.Single(e => e.Name == "Story Session").Parameters;
+            Assert.Equal("Ethanol", story["Molecule"]);
+            Assert.True((float)story["Scroll Percent"] > 0);
         }
 
         [Fact]

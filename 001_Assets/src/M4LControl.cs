@@ -324,8 +324,18 @@ public class M4LControl : MonoBehaviour
         });
     }
 
+    /// <summary>
+    /// Switches off the story's highlight toggles of every group other than the current selection.
+    /// </summary>
     void UntoggleStorySelection()
     {
+        highlights.MapActive((highlight) =>
+        {
+            if (highlight.config.ID != currentlySelected)
+            {
+                highlight.instance.isOn = false;
+            }
+        });
     }
 
     public void EnterLandingPage()

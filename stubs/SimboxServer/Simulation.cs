@@ -19,8 +19,9 @@ using Half = SlimMath.Half;
 namespace SimboxServer
 {
     /// <summary>
-    /// The simulation loop and what it serves: the streams and the "Simulation Box" variable of
-    /// DESIGN.md, an incoming agent per session for its input fields, and the loop commands.
+    /// The simulation loop and what it serves: the streams (1 atom positions, 2 atom types, 3 bonds,
+    /// 7 frame, 100 and up the named atom groups), the "Simulation Box" variable, an incoming agent
+    /// per session for its input fields, and the loop commands.
     /// </summary>
     public sealed class Simulation : ITransportPacketReceiver, IClientSessionHandler
     {

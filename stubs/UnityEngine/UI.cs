@@ -127,12 +127,39 @@ public class Slider : Selectable, IPointerClickHandler
     }
 }
 
-/// <summary>Value in [0, 1].</summary>
-public class Scrollbar : Selectable
+/// <summary>Value in [0, 1]; a change raises onValueChanged.</summary>
+public class Scrollbar : Selectable, IPointerClickHandler
 {
     [SerializeField] private float m_Value;
+    [field: SerializeField] public ScrollEvent onValueChanged { get; set; } = new();
 
-    public float value { get => m_Value; set => m_Value = Mathf.Clamp01(value); }
+    public float value
+    {
+        get => m_Value;
+        set
+        {
+            float v = Mathf.Clamp01(value);
+            if (m_Value == v)
+                return;
+            m_Value = v;
+            onValueChanged.Invoke(v);
+        }
+    }
+
+    /// <summary>
+    /// Stands in for dragging the handle (there is no layout here): a left click at position.x = X
+    /// puts the value at X percent.
+    /// </summary>
+    public virtual void OnPointerClick(PointerEventData eventData)
+    {
+        if (TakesClick(eventData))
+            value = eventData.position.x / 100;
+    }
+
+    [Serializable]
+    public class ScrollEvent : UnityEvent<float>
+    {
+    }
 }
 
 /// <summary>Scroll position; with a verticalScrollbar, the position is the scrollbar's value.</summary>
