@@ -23,11 +23,20 @@ namespace Example
                 {
                     switch (args[i])
                     {
-                        case "--trajectories": trajectories = args[++i]; break;
-                        case "--discovery": discovery = IPAddress.Parse(args[++i]); break;
-                        case "--discovery-port": discoveryPort = int.Parse(args[++i]); break;
-                        case "--record": record = args[++i]; break;
-                        default: throw new ArgumentException(args[i]);
+                        case "--trajectories":
+                            trajectories = args[++i];
+                            break;
+                        case "--discovery":
+                            discovery = IPAddress.Parse(args[++i]);
+                            break;
+                        case "--discovery-port":
+                            discoveryPort = int.Parse(args[++i]);
+                            break;
+                        case "--record":
+                            record = args[++i];
+                            break;
+                        default:
+                            throw new ArgumentException(args[i]);
                     }
                 }
             }

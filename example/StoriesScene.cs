@@ -198,8 +198,8 @@ namespace Example
         }
 
         /// <summary>
-        /// The story panel; its scrollbar and its "Close Story" button report to the control's story
-        /// analytics.
+        /// The story panel; its scrollbar and its "Close Story" button report to the control's
+        /// story analytics.
         /// </summary>
         private static StoryPanel BuildStoryPanel(M4LControl control)
         {

@@ -12,9 +12,13 @@ using Object = UnityEngine.Object;
 namespace Tests
 {
     [CollectionDefinition("Host")]
-    public class HostCollection : ICollectionFixture<Trajectories> { }
+    public class HostCollection : ICollectionFixture<Trajectories>
+    {
+    }
 
-    /// <summary>A folder holding ethanol.traj, recorded once from the stand-in server.</summary>
+    /// <summary>
+    /// A folder holding ethanol.traj, recorded once from the stand-in server.
+    /// </summary>
     public sealed class Trajectories
     {
         public readonly string Folder = Directory.CreateTempSubdirectory().FullName;
@@ -25,17 +29,41 @@ namespace Tests
         }
     }
 
-    /// <summary>Drives a scene on the host in-process, line by line as a user types them.</summary>
+    /// <summary>
+    /// Drives a scene on the host in-process, line by line as a user types them.
+    /// </summary>
     public abstract class AppTest : IDisposable
     {
         private readonly LockedWriter output = new LockedWriter();
 
-        /// <summary>A writer that the host's threads can share with the test.</summary>
+        /// <summary>
+        /// A writer that the host's threads can share with the test.
+        /// </summary>
         private sealed class LockedWriter : StringWriter
         {
-            public override void Write(char value) { lock (this) base.Write(value); }
-            public override void Write(string value) { lock (this) base.Write(value); }
-            public override void Write(char[] buffer, int index, int count) { lock (this) base.Write(buffer, index, count); }
+            public override void Write(char value)
+            {
+                lock (this)
+                {
+                    base.Write(value);
+                }
+            }
+
+            public override void Write(string value)
+            {
+                lock (this)
+                {
+                    base.Write(value);
+                }
+            }
+
+            public override void Write(char[] buffer, int index, int count)
+            {
+                lock (this)
+                {
+                    base.Write(buffer, index, count);
+                }
+            }
 
             public string Take()
             {
@@ -58,10 +86,15 @@ namespace Tests
 
         protected static void Run(params string[] lines)
         {
-            foreach (string line in lines) Host.Execute(line);
+            foreach (string line in lines)
+            {
+                Host.Execute(line);
+            }
         }
 
-        /// <summary>The printed screen: one line per active object.</summary>
+        /// <summary>
+        /// The printed screen: one line per active object.
+        /// </summary>
         protected string Print()
         {
             output.Take();
@@ -79,7 +112,9 @@ namespace Tests
             return Find<PlaybackInterpolateParticles>("Interpolation").atomParticles[0][index].position;
         }
 
-        /// <summary>Moves the pointer over a world point, as the main camera shows it.</summary>
+        /// <summary>
+        /// Moves the pointer over a world point, as the main camera shows it.
+        /// </summary>
         protected static void MoveTo(Vector3 world)
         {
             Camera camera = Camera.main;
@@ -395,7 +430,11 @@ namespace Tests
         {
             var server = new ServerProcess();
             Load(() => NetworkScene.Build(IPAddress.Loopback, server.DiscoveryPort));
-            ServerProcess.WaitFor(() => { Run("frames 1"); return Print().Contains("Server 0"); }, "the server listed");
+            ServerProcess.WaitFor(() =>
+            {
+                Run("frames 1");
+                return Print().Contains("Server 0");
+            }, "the server listed");
             Run("click Select", "frames 30");
             return server;
         }
@@ -417,10 +456,18 @@ namespace Tests
         {
             var server = new ServerProcess();
             Load(() => NetworkScene.Build(IPAddress.Loopback, server.DiscoveryPort));
-            ServerProcess.WaitFor(() => { Run("frames 1"); return Print().Contains("Address text=\"127.0.0.1:" + server.Port + "\""); }, "the server listed");
+            ServerProcess.WaitFor(() =>
+            {
+                Run("frames 1");
+                return Print().Contains("Address text=\"127.0.0.1:" + server.Port + "\"");
+            }, "the server listed");
 
             server.Dispose();
-            ServerProcess.WaitFor(() => { Run("frames 1"); return !Print().Contains("Server 0"); }, "the server dropped");
+            ServerProcess.WaitFor(() =>
+            {
+                Run("frames 1");
+                return !Print().Contains("Server 0");
+            }, "the server dropped");
         }
 
         [Fact]
@@ -460,7 +507,9 @@ namespace Tests
             }
         }
 
-        /// <summary>The box's current and desired volumes, as the HUD shows them.</summary>
+        /// <summary>
+        /// The box's current and desired volumes, as the HUD shows them.
+        /// </summary>
         private float[] Volumes()
         {
             var match = Regex.Match(Print(), "Box Values text=\"Simulation Box: ([0-9.,]+) nm\\^3 \\(desired ([0-9.,]+)");
