@@ -40,7 +40,11 @@ public class M4LControl : MonoBehaviour
 
     public static void AnalyticEvent(string name, params object[] data)
     {
-        if (SuppressAnalytics) return;
+        if (SuppressAnalytics)
+        {
+            return;
+        }
+
         M4LAnalytics.Event(name, data);
     }
 

@@ -11,8 +11,8 @@ public class PlaybackInterpolateParticles : MonoBehaviour
     /// <summary>
     /// How bond particles are filled. EndPoints: position is end A, rotation3D end B, startSize3D.x
     /// and .y the widths at A and B, startColor the colour of A and velocity the colour of B.
-    /// Default and MidPointOriented: position is the midpoint, rotation3D the Euler angles that turn
-    /// up onto the bond, startSize3D (width, length, width).
+    /// Default and MidPointOriented: position is the midpoint, rotation3D the Euler angles that
+    /// turn up onto the bond, startSize3D (width, length, width).
     /// </summary>
     public enum BondMode
     {

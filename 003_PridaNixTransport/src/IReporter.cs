@@ -15,8 +15,8 @@ namespace PridaNix
     }
 
     /// <summary>
-    /// Where the transport writes its log. ident names the peer (an endpoint or a literal); message
-    /// is a format string for args, and may name more placeholders than args holds.
+    /// Where the transport writes its log. ident names the peer (an endpoint or a literal);
+    /// message is a format string for args, and may name more placeholders than args holds.
     /// </summary>
     public interface IReporter
     {

@@ -17,7 +17,8 @@ namespace Nano.Client
     public class SearchForConnections
     {
         /// <summary>
-        /// The OSC address of a probe; a server answers at ReplyAddress with its descriptor and port.
+        /// The OSC address of a probe; a server answers at ReplyAddress with its descriptor and
+        /// port.
         /// </summary>
         public const string ProbeAddress = "/simbox/discover";
         public const string ReplyAddress = "/simbox/discover/reply";
@@ -49,7 +50,10 @@ namespace Nano.Client
         /// </summary>
         public void BeginSearch()
         {
-            if (this.searchThread != null && this.searchThread.IsAlive && !this.shouldExit) return;
+            if (this.searchThread != null && this.searchThread.IsAlive && !this.shouldExit)
+            {
+                return;
+            }
 
             this.shouldExit = false;
             this.searchThread = new Thread(Search) { IsBackground = true, Name = "SearchForConnections" };
@@ -94,7 +98,10 @@ namespace Nano.Client
                 }
             }
 
-            lock (this.lastHeard) this.lastHeard.Clear();
+            lock (this.lastHeard)
+            {
+                this.lastHeard.Clear();
+            }
         }
 
         private void Receive(UdpClient udp)
@@ -105,7 +112,10 @@ namespace Nano.Client
             {
                 byte[] bytes = udp.Receive(ref sender);
                 var reply = OscPacket.Read(bytes, 0, bytes.Length, sender) as OscMessage;
-                if (reply == null || reply.Address != ReplyAddress) return;
+                if (reply == null || reply.Address != ReplyAddress)
+                {
+                    return;
+                }
 
                 info = new NetworkConnectionInfo((string)reply[0], sender.Address, (int)reply[1]);
             }
@@ -122,7 +132,10 @@ namespace Nano.Client
                 this.lastHeard[info] = DateTime.UtcNow;
             }
 
-            if (isNew) this.DeviceDiscovered?.Invoke(info);
+            if (isNew)
+            {
+                this.DeviceDiscovered?.Invoke(info);
+            }
         }
 
         private void Expire()
@@ -132,13 +145,22 @@ namespace Nano.Client
             {
                 foreach (var entry in this.lastHeard)
                 {
-                    if ((DateTime.UtcNow - entry.Value).TotalMilliseconds > this.intervalMs * ExpiryIntervals) expired.Add(entry.Key);
+                    if ((DateTime.UtcNow - entry.Value).TotalMilliseconds > this.intervalMs * ExpiryIntervals)
+                    {
+                        expired.Add(entry.Key);
+                    }
                 }
 
-                foreach (var info in expired) this.lastHeard.Remove(info);
+                foreach (var info in expired)
+                {
+                    this.lastHeard.Remove(info);
+                }
             }
 
-            foreach (var info in expired) this.DeviceExpired?.Invoke(info);
+            foreach (var info in expired)
+            {
+                this.DeviceExpired?.Invoke(info);
+            }
         }
     }
 }

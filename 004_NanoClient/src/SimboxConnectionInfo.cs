@@ -35,10 +35,5 @@ namespace Nano.Client
         {
             return (this.Descriptor ?? string.Empty).GetHashCode() ^ this.Port;
         }
-
-        public override string ToString()
-        {
-            return string.Format("{0} ({1}:{2})", this.Descriptor, this.Address, this.Port);
-        }
     }
 }

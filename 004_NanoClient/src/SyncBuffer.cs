@@ -39,7 +39,10 @@ namespace Nano.Client
 
         private void Agent_Added(IncomingDataAgent agent, ushort streamID, TransportDataStreamReceiver receiver)
         {
-            if (streamID != this.ID) return;
+            if (streamID != this.ID)
+            {
+                return;
+            }
 
             receiver.StreamCreated += Receiver_StreamCreated;
             receiver.Updated += Receiver_Updated;
@@ -47,7 +50,10 @@ namespace Nano.Client
 
         private void Agent_Removed(IncomingDataAgent agent, ushort streamID, TransportDataStreamReceiver receiver)
         {
-            if (streamID != this.ID) return;
+            if (streamID != this.ID)
+            {
+                return;
+            }
 
             receiver.StreamCreated -= Receiver_StreamCreated;
             receiver.Updated -= Receiver_Updated;
@@ -61,7 +67,10 @@ namespace Nano.Client
 
         private void Receiver_Updated(object sender, EventArgs e)
         {
-            if (this.stream == null) return;
+            if (this.stream == null)
+            {
+                return;
+            }
 
             this.Count = this.stream.Count;
             Array.Copy(this.stream.Data, this.Data, this.Count);

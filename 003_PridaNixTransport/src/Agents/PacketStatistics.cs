@@ -10,9 +10,6 @@ namespace PridaNix.Transport.Agents
         private long receivedPackets;
         private long receivedBytes;
 
-        public long ReceivedPackets { get { return Interlocked.Read(ref receivedPackets); } }
-        public long ReceivedBytes { get { return Interlocked.Read(ref receivedBytes); } }
-
         public void IncrementReceivePackets(int bytes)
         {
             Interlocked.Increment(ref receivedPackets);

@@ -23,7 +23,13 @@ namespace PridaNix.Collections
 
         public int Count
         {
-            get { lock (syncLock) return items.Count; }
+            get
+            {
+                lock (syncLock)
+                {
+                    return items.Count;
+                }
+            }
         }
 
         public void Add(T item)
@@ -34,24 +40,38 @@ namespace PridaNix.Collections
                 cache = items.ToArray();
             }
 
-            if (Added != null) Added(this, item);
+            if (Added != null)
+            {
+                Added(this, item);
+            }
         }
 
         public bool Remove(T item)
         {
             lock (syncLock)
             {
-                if (!items.Remove(item)) return false;
+                if (!items.Remove(item))
+                {
+                    return false;
+                }
+
                 cache = items.ToArray();
             }
 
-            if (Removed != null) Removed(this, item);
+            if (Removed != null)
+            {
+                Removed(this, item);
+            }
+
             return true;
         }
 
         public bool Contains(T item)
         {
-            lock (syncLock) return items.Contains(item);
+            lock (syncLock)
+            {
+                return items.Contains(item);
+            }
         }
 
         public IEnumerator<T> GetEnumerator()

@@ -21,22 +21,46 @@ namespace PridaNix.Collections
 
         public int Count
         {
-            get { lock (syncLock) return lookup.Count; }
+            get
+            {
+                lock (syncLock)
+                {
+                    return lookup.Count;
+                }
+            }
         }
 
         public TValue this[TKey key]
         {
-            get { lock (syncLock) return lookup[key]; }
+            get
+            {
+                lock (syncLock)
+                {
+                    return lookup[key];
+                }
+            }
         }
 
         public IEnumerable<TKey> Keys
         {
-            get { lock (syncLock) return new List<TKey>(lookup.Keys); }
+            get
+            {
+                lock (syncLock)
+                {
+                    return new List<TKey>(lookup.Keys);
+                }
+            }
         }
 
         public IEnumerable<TValue> Values
         {
-            get { lock (syncLock) return new List<TValue>(lookup.Values); }
+            get
+            {
+                lock (syncLock)
+                {
+                    return new List<TValue>(lookup.Values);
+                }
+            }
         }
 
         /// <summary>
@@ -49,20 +73,10 @@ namespace PridaNix.Collections
                 lookup.Add(key, value);
             }
 
-            if (Added != null) Added(this, key, value);
-        }
-
-        public bool Remove(TKey key)
-        {
-            TValue value;
-            lock (syncLock)
+            if (Added != null)
             {
-                if (!lookup.TryGetValue(key, out value)) return false;
-                lookup.Remove(key);
+                Added(this, key, value);
             }
-
-            if (Removed != null) Removed(this, key, value);
-            return true;
         }
 
         /// <summary>
@@ -79,18 +93,27 @@ namespace PridaNix.Collections
 
             foreach (var entry in entries)
             {
-                if (Removed != null) Removed(this, entry.Key, entry.Value);
+                if (Removed != null)
+                {
+                    Removed(this, entry.Key, entry.Value);
+                }
             }
         }
 
         public bool ContainsKey(TKey key)
         {
-            lock (syncLock) return lookup.ContainsKey(key);
+            lock (syncLock)
+            {
+                return lookup.ContainsKey(key);
+            }
         }
 
         public bool TryGetValue(TKey key, out TValue value)
         {
-            lock (syncLock) return lookup.TryGetValue(key, out value);
+            lock (syncLock)
+            {
+                return lookup.TryGetValue(key, out value);
+            }
         }
     }
 }

@@ -114,7 +114,10 @@ namespace PridaNix.Transport.Comms
 
         public sealed class StreamListCommand : CommandDefinition
         {
-            public StreamListCommand() : base(Command.ListStreams) { }
+            public StreamListCommand()
+                : base(Command.ListStreams)
+            {
+            }
 
             public OscBundle Success(ListItem[] items)
             {
@@ -137,7 +140,10 @@ namespace PridaNix.Transport.Comms
 
         public sealed class StreamFormatCommand : CommandDefinition
         {
-            public StreamFormatCommand() : base(Command.StreamFormat) { }
+            public StreamFormatCommand()
+                : base(Command.StreamFormat)
+            {
+            }
 
             public OscMessage Get(ushort id)
             {
@@ -172,7 +178,10 @@ namespace PridaNix.Transport.Comms
 
         public sealed class VariableListCommand : CommandDefinition
         {
-            public VariableListCommand() : base(Command.ListVariables) { }
+            public VariableListCommand()
+                : base(Command.ListVariables)
+            {
+            }
 
             public OscBundle Success(VariableCollection variables)
             {

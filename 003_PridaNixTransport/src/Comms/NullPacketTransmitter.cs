@@ -14,11 +14,28 @@ namespace PridaNix.Transport.Comms
     {
         public bool IsConnected { get { return false; } }
 
-        public void Broadcast(TransportPacketPriority priority, PacketStatistics statistics, params OscPacket[] packet) { }
-        public void Broadcast(TransportPacketPriority priority, PacketStatistics statistics, byte[] data, int index, int count) { }
-        public void Transmit(TransportPacketPriority priority, PacketStatistics statistics, IEnumerable<IPEndPoint> endpoints, params OscPacket[] packet) { }
-        public void Transmit(TransportPacketPriority priority, PacketStatistics statistics, IPEndPoint endpoint, params OscPacket[] packet) { }
-        public void Transmit(TransportPacketPriority priority, PacketStatistics statistics, byte[] data, int index, int count, IEnumerable<IPEndPoint> endpoints) { }
-        public void Flush() { }
+        public void Broadcast(TransportPacketPriority priority, PacketStatistics statistics, params OscPacket[] packet)
+        {
+        }
+
+        public void Broadcast(TransportPacketPriority priority, PacketStatistics statistics, byte[] data, int index, int count)
+        {
+        }
+
+        public void Transmit(TransportPacketPriority priority, PacketStatistics statistics, IEnumerable<IPEndPoint> endpoints, params OscPacket[] packet)
+        {
+        }
+
+        public void Transmit(TransportPacketPriority priority, PacketStatistics statistics, IPEndPoint endpoint, params OscPacket[] packet)
+        {
+        }
+
+        public void Transmit(TransportPacketPriority priority, PacketStatistics statistics, byte[] data, int index, int count, IEnumerable<IPEndPoint> endpoints)
+        {
+        }
+
+        public void Flush()
+        {
+        }
     }
 }

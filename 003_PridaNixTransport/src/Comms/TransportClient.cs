@@ -93,14 +93,21 @@ namespace PridaNix.Transport.Comms
             {
                 reporter.PrintException(e, Strings.TcpTransportClient_Exception_CouldNotStart, e.Message);
                 State = SimulationClientState.NotConnected;
-                if (Disconnected != null) Disconnected(this, EventArgs.Empty);
+                if (Disconnected != null)
+                {
+                    Disconnected(this, EventArgs.Empty);
+                }
+
                 return;
             }
 
             // A new endpoint instance per session, so agents tell the sessions apart.
             remoteEndPoint = new IPEndPoint(address, port);
             State = SimulationClientState.Connected;
-            if (Connected != null) Connected(this, EventArgs.Empty);
+            if (Connected != null)
+            {
+                Connected(this, EventArgs.Empty);
+            }
 
             readThread = new Thread(Read) { IsBackground = true, Name = "TransportClient " + remoteEndPoint };
             readThread.Start();
@@ -108,7 +115,10 @@ namespace PridaNix.Transport.Comms
 
         public void Dispose()
         {
-            if (tcpClient == null) return;
+            if (tcpClient == null)
+            {
+                return;
+            }
 
             State = SimulationClientState.Disconnecting;
             tcpClient.Close();
@@ -160,7 +170,10 @@ namespace PridaNix.Transport.Comms
         /// </summary>
         private void Send(OscPacket[] packets)
         {
-            if (packets.Length == 0) return;
+            if (packets.Length == 0)
+            {
+                return;
+            }
 
             byte[] data = TransportPacketParser.FrameBundle(packets);
             Send(data, 0, data.Length);
@@ -168,7 +181,10 @@ namespace PridaNix.Transport.Comms
 
         private void Send(byte[] data, int index, int count)
         {
-            if (!IsConnected) return;
+            if (!IsConnected)
+            {
+                return;
+            }
 
             try
             {
@@ -208,7 +224,10 @@ namespace PridaNix.Transport.Comms
             }
 
             reporter.PrintNormal(Direction.Incoming, remoteEndPoint, Strings.ClientSession_SessionEnded);
-            if (Disconnected != null) Disconnected(this, EventArgs.Empty);
+            if (Disconnected != null)
+            {
+                Disconnected(this, EventArgs.Empty);
+            }
         }
     }
 }

@@ -29,7 +29,10 @@ namespace PridaNix.Transport.Comms
         public bool ProcessSinglePacket(IPEndPoint origin, Stream stream)
         {
             byte[] header = new byte[HeaderSize];
-            if (!ReadFully(stream, header, 0, HeaderSize)) return false;
+            if (!ReadFully(stream, header, 0, HeaderSize))
+            {
+                return false;
+            }
 
             ushort id = BitConverter.ToUInt16(header, 0);
             int length = BitConverter.ToInt32(header, 2);
@@ -37,7 +40,10 @@ namespace PridaNix.Transport.Comms
             if (id == (ushort)TransportPacketType.OscBundle)
             {
                 byte[] payload = new byte[length];
-                if (!ReadFully(stream, payload, 0, length)) return false;
+                if (!ReadFully(stream, payload, 0, length))
+                {
+                    return false;
+                }
 
                 receiver.OnOscPacket(origin, (OscBundle)OscPacket.Read(payload, 0, length, origin));
                 return true;
@@ -45,7 +51,10 @@ namespace PridaNix.Transport.Comms
 
             byte[] packet = new byte[HeaderSize + length];
             header.CopyTo(packet, 0);
-            if (!ReadFully(stream, packet, HeaderSize, length)) return false;
+            if (!ReadFully(stream, packet, HeaderSize, length))
+            {
+                return false;
+            }
 
             receiver.OnDataPacket(origin, id, packet, 0, packet.Length);
             return true;
@@ -70,7 +79,10 @@ namespace PridaNix.Transport.Comms
             while (count > 0)
             {
                 int read = stream.Read(buffer, index, count);
-                if (read <= 0) return false;
+                if (read <= 0)
+                {
+                    return false;
+                }
 
                 index += read;
                 count -= read;

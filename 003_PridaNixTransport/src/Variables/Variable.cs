@@ -195,7 +195,9 @@ namespace PridaNix.Transport.Variables
 			}
 
 			if (changed == true)
-			{	OnChanged(VariableChangeSource.Remote);	}
+			{
+				OnChanged(VariableChangeSource.Remote);
+			}
 		}
 	}
 
