@@ -163,11 +163,6 @@ namespace Rug.Osc
             WriteString(writer, tags.ToString());
             writer.Write(((MemoryStream)data.BaseStream).ToArray());
         }
-
-        public override string ToString()
-        {
-            return Address + " " + string.Join(", ", arguments);
-        }
     }
 
     /// <summary>
@@ -178,16 +173,6 @@ namespace Rug.Osc
         internal const string BundleIdent = "#bundle";
 
         private readonly OscPacket[] packets;
-
-        public int Count
-        {
-            get { return packets.Length; }
-        }
-
-        public OscPacket this[int index]
-        {
-            get { return packets[index]; }
-        }
 
         public OscBundle(params OscPacket[] packets)
         {

@@ -56,14 +56,30 @@ namespace Rug.Osc
             {
                 switch (tag)
                 {
-                    case 'i': arguments.Add(BitConverter.ToInt32(BigEndian(Take(4)), 0)); break;
-                    case 'h': arguments.Add(BitConverter.ToInt64(BigEndian(Take(8)), 0)); break;
-                    case 'f': arguments.Add(BitConverter.ToSingle(BigEndian(Take(4)), 0)); break;
-                    case 'd': arguments.Add(BitConverter.ToDouble(BigEndian(Take(8)), 0)); break;
-                    case 's': arguments.Add(ReadString()); break;
-                    case 'T': arguments.Add(true); break;
-                    case 'F': arguments.Add(false); break;
-                    case 'c': arguments.Add((byte)BitConverter.ToInt32(BigEndian(Take(4)), 0)); break;
+                    case 'i':
+                        arguments.Add(BitConverter.ToInt32(BigEndian(Take(4)), 0));
+                        break;
+                    case 'h':
+                        arguments.Add(BitConverter.ToInt64(BigEndian(Take(8)), 0));
+                        break;
+                    case 'f':
+                        arguments.Add(BitConverter.ToSingle(BigEndian(Take(4)), 0));
+                        break;
+                    case 'd':
+                        arguments.Add(BitConverter.ToDouble(BigEndian(Take(8)), 0));
+                        break;
+                    case 's':
+                        arguments.Add(ReadString());
+                        break;
+                    case 'T':
+                        arguments.Add(true);
+                        break;
+                    case 'F':
+                        arguments.Add(false);
+                        break;
+                    case 'c':
+                        arguments.Add((byte)BitConverter.ToInt32(BigEndian(Take(4)), 0));
+                        break;
                     case 'b':
                         int length = BitConverter.ToInt32(BigEndian(Take(4)), 0);
                         arguments.Add(Take(length));

@@ -35,7 +35,8 @@ namespace SimboxServer
         }
 
         /// <summary>
-        /// Reads an XYZ file: the atom count, a comment line, then "Symbol x y z" per atom in Ångström.
+        /// Reads an XYZ file: the atom count, a comment line, then "Symbol x y z" per atom in
+        /// Ångström.
         /// </summary>
         public static Molecule Load(string path)
         {

@@ -27,10 +27,18 @@ namespace SimboxServer
                 {
                     switch (args[i])
                     {
-                        case "--port": port = int.Parse(args[++i]); break;
-                        case "--discovery-port": discoveryPort = int.Parse(args[++i]); break;
-                        case "--name": name = args[++i]; break;
-                        case "--rate": rate = int.Parse(args[++i]); break;
+                        case "--port":
+                            port = int.Parse(args[++i]);
+                            break;
+                        case "--discovery-port":
+                            discoveryPort = int.Parse(args[++i]);
+                            break;
+                        case "--name":
+                            name = args[++i];
+                            break;
+                        case "--rate":
+                            rate = int.Parse(args[++i]);
+                            break;
                         default:
                             int equals = args[i].IndexOf('=');
                             if (equals > 0)
@@ -46,14 +54,20 @@ namespace SimboxServer
                     }
                 }
 
-                if (path == null || rate < 1) throw new ArgumentException(Usage);
+                if (path == null || rate < 1)
+                {
+                    throw new ArgumentException(Usage);
+                }
 
                 Molecule molecule = Molecule.Load(path);
                 foreach (KeyValuePair<string, ushort[]> group in groups)
                 {
                     foreach (ushort index in group.Value)
                     {
-                        if (index >= molecule.Elements.Length) throw new ArgumentException("Group " + group.Key + ": no atom " + index + ".");
+                        if (index >= molecule.Elements.Length)
+                        {
+                            throw new ArgumentException("Group " + group.Key + ": no atom " + index + ".");
+                        }
                     }
                 }
 

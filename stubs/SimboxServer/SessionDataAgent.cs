@@ -42,7 +42,10 @@ namespace SimboxServer
 
         protected override void CreateDataStream(TransportDataStreamReceiver receiver, ref TransportStreamFormatDescriptor descriptor)
         {
-            if (descriptor.ID != InputFieldsStream || descriptor.Type != VariableType.Float || descriptor.ChannelCount != 3) return;
+            if (descriptor.ID != InputFieldsStream || descriptor.Type != VariableType.Float || descriptor.ChannelCount != 3)
+            {
+                return;
+            }
 
             receiver.CreateStream<Vector3>(ref descriptor);
 

@@ -19,9 +19,9 @@ using Half = SlimMath.Half;
 namespace SimboxServer
 {
     /// <summary>
-    /// The simulation loop and what it serves: the streams (1 atom positions, 2 atom types, 3 bonds,
-    /// 7 frame, 100 and up the named atom groups), the "Simulation Box" variable, an incoming agent
-    /// per session for its input fields, and the loop commands.
+    /// The simulation loop and what it serves: the streams (1 atom positions, 2 atom types, 3
+    /// bonds, 7 frame, 100 and up the named atom groups), the "Simulation Box" variable, an
+    /// incoming agent per session for its input fields, and the loop commands.
     /// </summary>
     public sealed class Simulation : ITransportPacketReceiver, IClientSessionHandler
     {
@@ -108,7 +108,10 @@ namespace SimboxServer
         {
             this.streams.RemoveClient(endpoint);
             SessionDataAgent agent;
-            if (this.sessions.TryRemove(endpoint, out agent)) agent.Dispose();
+            if (this.sessions.TryRemove(endpoint, out agent))
+            {
+                agent.Dispose();
+            }
         }
 
         public void OnOscPacket(IPEndPoint origin, OscBundle bundle)
@@ -128,7 +131,10 @@ namespace SimboxServer
             SessionDataAgent agent;
             try
             {
-                if (this.sessions.TryGetValue(origin, out agent)) agent.OnDataPacket(origin, id, data, index, length);
+                if (this.sessions.TryGetValue(origin, out agent))
+                {
+                    agent.OnDataPacket(origin, id, data, index, length);
+                }
             }
             catch (Exception e)
             {
@@ -149,7 +155,10 @@ namespace SimboxServer
             {
                 lock (this.syncLock)
                 {
-                    if (this.playing) this.Step();
+                    if (this.playing)
+                    {
+                        this.Step();
+                    }
                 }
 
                 Thread.Sleep(Math.Max(1, 1000 / this.rate));
@@ -166,9 +175,19 @@ namespace SimboxServer
             {
                 switch (command)
                 {
-                    case SimboxCommand.Play: this.playing = true; break;
-                    case SimboxCommand.Pause: this.playing = false; break;
-                    case SimboxCommand.Step: if (!this.playing) this.Step(); break;
+                    case SimboxCommand.Play:
+                        this.playing = true;
+                        break;
+                    case SimboxCommand.Pause:
+                        this.playing = false;
+                        break;
+                    case SimboxCommand.Step:
+                        if (!this.playing)
+                        {
+                            this.Step();
+                        }
+
+                        break;
                     case SimboxCommand.Restart:
                         this.start.CopyTo(this.rest, 0);
                         this.frame = this.time = 0;
@@ -185,13 +204,20 @@ namespace SimboxServer
         private void Step()
         {
             this.inputs.Clear();
-            foreach (SessionDataAgent agent in this.sessions.Values) agent.TakeInputs(this.inputs);
+            foreach (SessionDataAgent agent in this.sessions.Values)
+            {
+                agent.TakeInputs(this.inputs);
+            }
+
             foreach (Vector3 point in this.inputs)
             {
                 int nearest = 0;
                 for (int i = 1; i < this.current.Length; i++)
                 {
-                    if (LengthSquared(this.current[i] - point) < LengthSquared(this.current[nearest] - point)) nearest = i;
+                    if (LengthSquared(this.current[i] - point) < LengthSquared(this.current[nearest] - point))
+                    {
+                        nearest = i;
+                    }
                 }
 
                 this.rest[nearest] += (point - this.rest[nearest]) * PullFraction;

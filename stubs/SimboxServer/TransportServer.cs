@@ -86,7 +86,10 @@ namespace SimboxServer
         /// </summary>
         private void Send(IEnumerable<IPEndPoint> endpoints, OscPacket[] packets)
         {
-            if (packets == null || packets.Length == 0) return;
+            if (packets == null || packets.Length == 0)
+            {
+                return;
+            }
 
             byte[] data = TransportPacketParser.FrameBundle(packets);
             this.Send(endpoints, data, 0, data.Length);
@@ -152,7 +155,10 @@ namespace SimboxServer
             catch (Exception e)
             {
                 // An IOException only means that the client went away.
-                if (!(e is IOException)) this.reporter.PrintException(e, "Session read failed: {0}", e.Message);
+                if (!(e is IOException))
+                {
+                    this.reporter.PrintException(e, "Session read failed: {0}", e.Message);
+                }
             }
 
             lock (this.sessions)

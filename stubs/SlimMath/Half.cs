@@ -30,11 +30,6 @@ namespace SlimMath
         {
             return (float)BitConverter.UInt16BitsToHalf(value.RawValue);
         }
-
-        public override string ToString()
-        {
-            return ((float)this).ToString();
-        }
     }
 
     /// <summary>

@@ -50,11 +50,6 @@ namespace SlimMath
         {
             return new Vector3(a.X * scale, a.Y * scale, a.Z * scale);
         }
-
-        public override string ToString()
-        {
-            return string.Format("X:{0} Y:{1} Z:{2}", X, Y, Z);
-        }
     }
 
     /// <summary>
@@ -75,11 +70,6 @@ namespace SlimMath
         public BoundingBox(float minX, float minY, float minZ, float maxX, float maxY, float maxZ)
             : this(new Vector3(minX, minY, minZ), new Vector3(maxX, maxY, maxZ))
         {
-        }
-
-        public override string ToString()
-        {
-            return string.Format("Minimum:{0} Maximum:{1}", Minimum, Maximum);
         }
     }
 }
