@@ -1,11 +1,17 @@
 // Stand-in for UnityEngine's audio (Unity can't run here): only what the project calls. Nothing
 // is heard; a source counts its plays so they can be read back.
-namespace UnityEngine;
-
-/// <summary>Plays a sound; here it only counts how often it was played.</summary>
-public class AudioSource : Behaviour
+namespace UnityEngine
 {
-    internal int plays;
+    /// <summary>
+    /// Plays a sound; here it only counts how often it was played.
+    /// </summary>
+    public class AudioSource : Behaviour
+    {
+        internal int plays;
 
-    public void Play() => plays++;
+        public void Play()
+        {
+            plays++;
+        }
+    }
 }

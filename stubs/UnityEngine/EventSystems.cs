@@ -3,44 +3,55 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace UnityEngine.EventSystems;
-
-public class EventSystem : MonoBehaviour
+namespace UnityEngine.EventSystems
 {
-    /// <summary>The first enabled EventSystem on an active object, or null.</summary>
-    public static EventSystem current => Object.FindObjectsOfType<EventSystem>().FirstOrDefault(e => e.enabled);
-
-    /// <summary>Only clears raycastResults: there is no UI raycaster.</summary>
-    public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
-
-    /// <summary>Always false: there is no UI raycaster.</summary>
-    public bool IsPointerOverGameObject(int pointerId) => false;
-}
-
-public class PointerEventData
-{
-    public PointerEventData(EventSystem eventSystem)
+    public class EventSystem : MonoBehaviour
     {
+        /// <summary>
+        /// The first enabled EventSystem on an active object, or null.
+        /// </summary>
+        public static EventSystem current => Object.FindObjectsOfType<EventSystem>().FirstOrDefault(e => e.enabled);
+
+        /// <summary>
+        /// Only clears raycastResults: there is no UI raycaster.
+        /// </summary>
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+        }
+
+        /// <summary>
+        /// Always false: there is no UI raycaster.
+        /// </summary>
+        public bool IsPointerOverGameObject(int pointerId)
+        {
+            return false;
+        }
     }
 
-    /// <summary>Screen position in pixels.</summary>
-    public Vector2 position { get; set; }
-    public InputButton button { get; set; }
-    public int clickCount { get; set; }
-
-    public enum InputButton
+    public class PointerEventData
     {
-        Left,
+        public PointerEventData(EventSystem eventSystem)
+        {
+        }
+
+        /// <summary>
+        /// Screen position in pixels.
+        /// </summary>
+        public Vector2 position { get; set; }
+        public int clickCount { get; set; }
     }
-}
 
-public struct RaycastResult
-{
-    public GameObject gameObject { get; set; }
-}
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+    }
 
-/// <summary>Gets the Host's clicks on its GameObject.</summary>
-public interface IPointerClickHandler
-{
-    void OnPointerClick(PointerEventData eventData);
+    /// <summary>
+    /// Gets the Host's clicks on its GameObject.
+    /// </summary>
+    public interface IPointerClickHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
 }

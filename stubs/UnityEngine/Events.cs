@@ -3,54 +3,76 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace UnityEngine.Events;
-
-public delegate void UnityAction();
-
-public delegate void UnityAction<T0>(T0 arg0);
-
-/// <summary>
-/// Listeners of an event: the persistent ones (wired by the scene, see
-/// <see cref="Host.AddPersistentListener"/>) run first, then the runtime ones (AddListener).
-/// </summary>
-[Serializable]
-public abstract class UnityEventBase
+namespace UnityEngine.Events
 {
-    internal readonly List<Delegate> persistent = new(), runtime = new();
+    public delegate void UnityAction();
 
-    internal abstract Type CallType { get; }
+    public delegate void UnityAction<T0>(T0 arg0);
 
-    internal Delegate[] Calls() => persistent.Concat(runtime).ToArray();
-}
-
-[Serializable]
-public class UnityEvent : UnityEventBase
-{
-    internal override Type CallType => typeof(UnityAction);
-    public void AddListener(UnityAction call) => runtime.Add(call);
-
-    public void Invoke()
+    /// <summary>
+    /// Listeners of an event: the persistent ones (wired by the scene, see
+    /// <see cref="Host.AddPersistentListener"/>) run first, then the runtime ones (AddListener).
+    /// </summary>
+    [Serializable]
+    public abstract class UnityEventBase
     {
-        foreach (UnityAction call in Calls())
-            call();
-    }
-}
+        internal readonly List<Delegate> persistent = new();
+        internal readonly List<Delegate> runtime = new();
 
-[Serializable]
-public class UnityEvent<T0> : UnityEventBase
-{
-    internal override Type CallType => typeof(UnityAction<T0>);
-    public void AddListener(UnityAction<T0> call) => runtime.Add(call);
+        internal abstract Type CallType { get; }
 
-    /// <summary>Listeners added without a parameter (see Host.AddPersistentListener) are called without the value.</summary>
-    public void Invoke(T0 arg0)
-    {
-        foreach (Delegate call in Calls())
+        internal Delegate[] Calls()
         {
-            if (call is UnityAction<T0> action)
-                action(arg0);
-            else
-                ((UnityAction)call)();
+            return persistent.Concat(runtime).ToArray();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        internal override Type CallType => typeof(UnityAction);
+
+        public void AddListener(UnityAction call)
+        {
+            runtime.Add(call);
+        }
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in Calls())
+            {
+                call();
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        internal override Type CallType => typeof(UnityAction<T0>);
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            runtime.Add(call);
+        }
+
+        /// <summary>
+        /// Listeners added without a parameter (see Host.AddPersistentListener) are called without
+        /// the value.
+        /// </summary>
+        public void Invoke(T0 arg0)
+        {
+            foreach (Delegate call in Calls())
+            {
+                if (call is UnityAction<T0> action)
+                {
+                    action(arg0);
+                }
+                else
+                {
+                    ((UnityAction)call)();
+                }
+            }
         }
     }
 }

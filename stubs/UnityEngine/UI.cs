@@ -1,193 +1,227 @@
 // Stand-in for UnityEngine.UI (Unity can't run here): only what the project calls. Nothing is
 // drawn; values and events behave as in Unity.
 using System;
-using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
-namespace UnityEngine.UI;
-
-/// <summary>A control the user can operate.</summary>
-public class Selectable : MonoBehaviour
+namespace UnityEngine.UI
 {
-    [field: SerializeField] public bool interactable { get; set; } = true;
-
-    /// <summary>interactable, and no enabled CanvasGroup on this object or a parent forbids interaction.</summary>
-    public virtual bool IsInteractable()
+    /// <summary>
+    /// A control the user can operate.
+    /// </summary>
+    public class Selectable : MonoBehaviour
     {
-        for (Transform t = transform; t != null; t = t.parent)
+        internal bool TakesClick()
         {
-            if (t.gameObject.components.OfType<CanvasGroup>().Any(g => g.enabled && !g.interactable))
-                return false;
-        }
-        return interactable;
-    }
-
-    internal bool TakesClick(PointerEventData eventData) => eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable();
-}
-
-public class Button : Selectable, IPointerClickHandler
-{
-    [field: SerializeField] public ButtonClickedEvent onClick { get; set; } = new();
-
-    /// <summary>A left click on an active, interactable button invokes onClick.</summary>
-    public virtual void OnPointerClick(PointerEventData eventData)
-    {
-        if (TakesClick(eventData))
-            onClick.Invoke();
-    }
-
-    [Serializable]
-    public class ButtonClickedEvent : UnityEvent
-    {
-    }
-}
-
-public class Toggle : Selectable, IPointerClickHandler
-{
-    [SerializeField] private bool m_IsOn;
-    public ToggleEvent onValueChanged = new();
-
-    /// <summary>Setting a different value raises onValueChanged; the same value does nothing.</summary>
-    public bool isOn
-    {
-        get => m_IsOn;
-        set
-        {
-            if (m_IsOn == value)
-                return;
-            m_IsOn = value;
-            onValueChanged.Invoke(value);
+            return isActiveAndEnabled;
         }
     }
 
-    /// <summary>A left click on an active, interactable toggle flips isOn.</summary>
-    public virtual void OnPointerClick(PointerEventData eventData)
+    public class Button : Selectable, IPointerClickHandler
     {
-        if (TakesClick(eventData))
-            isOn = !isOn;
-    }
+        [field: SerializeField] public ButtonClickedEvent onClick { get; set; } = new();
 
-    [Serializable]
-    public class ToggleEvent : UnityEvent<bool>
-    {
-    }
-}
-
-/// <summary>Value kept within [minValue, maxValue]; a change raises onValueChanged.</summary>
-public class Slider : Selectable, IPointerClickHandler
-{
-    [SerializeField] private float m_MinValue, m_MaxValue = 1, m_Value;
-    [field: SerializeField] public SliderEvent onValueChanged { get; set; } = new();
-
-    public float value { get => m_Value; set => Set(value); }
-
-    public float minValue
-    {
-        get => m_MinValue;
-        set
+        /// <summary>
+        /// A click on an active button invokes onClick.
+        /// </summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
         {
-            m_MinValue = value;
-            Set(m_Value);
+            if (TakesClick())
+            {
+                onClick.Invoke();
+            }
+        }
+
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
         }
     }
 
-    public float maxValue
+    public class Toggle : Selectable, IPointerClickHandler
     {
-        get => m_MaxValue;
-        set
+        [SerializeField] private bool m_IsOn;
+        public ToggleEvent onValueChanged = new();
+
+        /// <summary>
+        /// Setting a different value raises onValueChanged; the same value does nothing.
+        /// </summary>
+        public bool isOn
         {
-            m_MaxValue = value;
-            Set(m_Value);
+            get { return m_IsOn; }
+            set
+            {
+                if (m_IsOn == value)
+                {
+                    return;
+                }
+                m_IsOn = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        /// <summary>
+        /// A click on an active toggle flips isOn.
+        /// </summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (TakesClick())
+            {
+                isOn = !isOn;
+            }
+        }
+
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool>
+        {
         }
     }
 
     /// <summary>
-    /// Stands in for pressing on the slider's track (there is no layout here): a left click at
-    /// position.x = X puts the value at X percent of the range, as a user moving the handle would.
+    /// Value kept within [minValue, maxValue]; a change raises onValueChanged.
     /// </summary>
-    public virtual void OnPointerClick(PointerEventData eventData)
+    public class Slider : Selectable, IPointerClickHandler
     {
-        if (TakesClick(eventData))
-            value = m_MinValue + (m_MaxValue - m_MinValue) * Mathf.Clamp01(eventData.position.x / 100);
-    }
+        [SerializeField] private float m_MinValue;
+        [SerializeField] private float m_MaxValue = 1;
+        [SerializeField] private float m_Value;
+        [field: SerializeField] public SliderEvent onValueChanged { get; set; } = new();
 
-    private void Set(float input)
-    {
-        float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-        if (m_Value == v)
-            return;
-        m_Value = v;
-        onValueChanged.Invoke(v);
-    }
-
-    [Serializable]
-    public class SliderEvent : UnityEvent<float>
-    {
-    }
-}
-
-/// <summary>Value in [0, 1]; a change raises onValueChanged.</summary>
-public class Scrollbar : Selectable, IPointerClickHandler
-{
-    [SerializeField] private float m_Value;
-    [field: SerializeField] public ScrollEvent onValueChanged { get; set; } = new();
-
-    public float value
-    {
-        get => m_Value;
-        set
+        public float value
         {
-            float v = Mathf.Clamp01(value);
+            get { return m_Value; }
+            set
+            {
+                Set(value);
+            }
+        }
+
+        public float minValue
+        {
+            get { return m_MinValue; }
+            set
+            {
+                m_MinValue = value;
+                Set(m_Value);
+            }
+        }
+
+        public float maxValue
+        {
+            get { return m_MaxValue; }
+            set
+            {
+                m_MaxValue = value;
+                Set(m_Value);
+            }
+        }
+
+        /// <summary>
+        /// Stands in for pressing on the slider's track (there is no layout here): a click at
+        /// position.x = X puts the value at X percent of the range, as a user moving the handle
+        /// would.
+        /// </summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (TakesClick())
+            {
+                value = m_MinValue + (m_MaxValue - m_MinValue) * Mathf.Clamp01(eventData.position.x / 100);
+            }
+        }
+
+        private void Set(float input)
+        {
+            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
             if (m_Value == v)
+            {
                 return;
+            }
             m_Value = v;
             onValueChanged.Invoke(v);
         }
+
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
     }
 
     /// <summary>
-    /// Stands in for dragging the handle (there is no layout here): a left click at position.x = X
-    /// puts the value at X percent.
+    /// Value in [0, 1]; a change raises onValueChanged.
     /// </summary>
-    public virtual void OnPointerClick(PointerEventData eventData)
+    public class Scrollbar : Selectable, IPointerClickHandler
     {
-        if (TakesClick(eventData))
-            value = eventData.position.x / 100;
-    }
+        [SerializeField] private float m_Value;
+        [field: SerializeField] public ScrollEvent onValueChanged { get; set; } = new();
 
-    [Serializable]
-    public class ScrollEvent : UnityEvent<float>
-    {
-    }
-}
-
-/// <summary>Scroll position; with a verticalScrollbar, the position is the scrollbar's value.</summary>
-public class ScrollRect : MonoBehaviour
-{
-    [SerializeField] private float m_VerticalPosition = 1;
-    [field: SerializeField] public Scrollbar verticalScrollbar { get; set; }
-
-    /// <summary>1 is the top, 0 the bottom.</summary>
-    public float verticalNormalizedPosition
-    {
-        get => verticalScrollbar != null ? verticalScrollbar.value : m_VerticalPosition;
-        set
+        public float value
         {
-            m_VerticalPosition = value;
-            if (verticalScrollbar != null)
-                verticalScrollbar.value = value;
+            get { return m_Value; }
+            set
+            {
+                float v = Mathf.Clamp01(value);
+                if (m_Value == v)
+                {
+                    return;
+                }
+                m_Value = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+
+        /// <summary>
+        /// Stands in for dragging the handle (there is no layout here): a click at
+        /// position.x = X puts the value at X percent.
+        /// </summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (TakesClick())
+            {
+                value = eventData.position.x / 100;
+            }
+        }
+
+        [Serializable]
+        public class ScrollEvent : UnityEvent<float>
+        {
         }
     }
-}
 
-/// <summary>Base of drawn UI elements: a colour, white by default.</summary>
-public class Graphic : MonoBehaviour
-{
-    [field: SerializeField] public virtual Color color { get; set; } = Color.white;
-}
+    /// <summary>
+    /// Scroll position; with a verticalScrollbar, the position is the scrollbar's value.
+    /// </summary>
+    public class ScrollRect : MonoBehaviour
+    {
+        [SerializeField] private float m_VerticalPosition = 1;
+        [field: SerializeField] public Scrollbar verticalScrollbar { get; set; }
 
-public class Image : Graphic
-{
-    [field: SerializeField] public Sprite sprite { get; set; }
+        /// <summary>
+        /// 1 is the top, 0 the bottom.
+        /// </summary>
+        public float verticalNormalizedPosition
+        {
+            get { return verticalScrollbar != null ? verticalScrollbar.value : m_VerticalPosition; }
+            set
+            {
+                m_VerticalPosition = value;
+                if (verticalScrollbar != null)
+                {
+                    verticalScrollbar.value = value;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Base of drawn UI elements: a colour, white by default.
+    /// </summary>
+    public class Graphic : MonoBehaviour
+    {
+        [field: SerializeField] public virtual Color color { get; set; } = Color.white;
+    }
+
+    public class Image : Graphic
+    {
+        [field: SerializeField] public Sprite sprite { get; set; }
+    }
 }
