@@ -5,7 +5,7 @@ namespace UnityEngine
     /// <summary>
     /// Plays a sound; here it only counts how often it was played.
     /// </summary>
-    public class AudioSource : Behaviour
+    public class AudioSource : Component
     {
         internal int plays;
 

@@ -115,23 +115,11 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A component that can be switched off.
-    /// </summary>
-    public class Behaviour : Component
-    {
-        [SerializeField] private bool m_Enabled = true;
-
-        public bool enabled => m_Enabled;
-
-        public bool isActiveAndEnabled => m_Enabled && gameObject.activeInHierarchy;
-    }
-
-    /// <summary>
     /// Base of scripts. The Host calls their Awake, OnEnable, Start, Update, LateUpdate,
     /// OnDisable, OnDestroy and OnApplicationQuit methods (any access, no parameters) as Unity
     /// does.
     /// </summary>
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         internal bool awoken;
         internal bool started;

@@ -8,9 +8,9 @@ namespace UnityEngine.EventSystems
     public class EventSystem : MonoBehaviour
     {
         /// <summary>
-        /// The first enabled EventSystem on an active object, or null.
+        /// The first EventSystem on an active object, or null.
         /// </summary>
-        public static EventSystem current => Object.FindObjectsOfType<EventSystem>().FirstOrDefault(e => e.enabled);
+        public static EventSystem current => Object.FindObjectsOfType<EventSystem>().FirstOrDefault();
 
         /// <summary>
         /// Only clears raycastResults: there is no UI raycaster.

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        [field: SerializeField] public bool enabled { get; set; } = true;
     }
 
     /// <summary>
@@ -28,7 +27,7 @@ namespace UnityEngine
     public static class Physics
     {
         /// <summary>
-        /// The nearest hit on an enabled sphere collider of an active object not on layer "Ignore
+        /// The nearest hit on a sphere collider of an active object not on layer "Ignore
         /// Raycast"; as in Unity, a sphere holding the ray's origin is not hit.
         /// </summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity)
@@ -40,7 +39,7 @@ namespace UnityEngine
                 float r = s.radius * MathF.Max(MathF.Abs(scale.x), MathF.Max(MathF.Abs(scale.y), MathF.Abs(scale.z)));
                 float b = Vector3.Dot(offset, ray.direction);
                 float t = -b - MathF.Sqrt(b * b - offset.sqrMagnitude + r * r);
-                if (s.enabled && s.gameObject.layer != 2 && t >= 0 && t <= hitInfo.distance)
+                if (s.gameObject.layer != 2 && t >= 0 && t <= hitInfo.distance)
                 {
                     hitInfo = new RaycastHit { point = ray.GetPoint(t), distance = t, collider = s };
                 }

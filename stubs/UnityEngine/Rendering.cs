@@ -8,7 +8,7 @@ namespace UnityEngine
     /// <summary>
     /// Perspective camera over the host's <see cref="Screen"/>.
     /// </summary>
-    public class Camera : Behaviour
+    public class Camera : Component
     {
         /// <summary>
         /// Viewport in screen fractions.
@@ -18,9 +18,9 @@ namespace UnityEngine
         [field: SerializeField] public DepthTextureMode depthTextureMode { get; set; }
 
         /// <summary>
-        /// First enabled camera on an active object tagged "MainCamera", or null.
+        /// First camera on an active object tagged "MainCamera", or null.
         /// </summary>
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
+        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.gameObject.tag == "MainCamera");
 
         /// <summary>
         /// Ray from the near plane (0.3) through a screen point (pixels from the bottom left).
@@ -234,7 +234,7 @@ namespace UnityEngine
     /// <summary>
     /// Nothing is animated, so the parameters are not kept.
     /// </summary>
-    public class Animator : Behaviour
+    public class Animator : Component
     {
         public void SetBool(string name, bool value)
         {
@@ -244,7 +244,7 @@ namespace UnityEngine
     /// <summary>
     /// Fades and locks a UI subtree: blocksRaycasts false stops the Host's clicks.
     /// </summary>
-    public class CanvasGroup : Behaviour
+    public class CanvasGroup : Component
     {
         [field: SerializeField] public float alpha { get; set; } = 1;
         [field: SerializeField] public bool blocksRaycasts { get; set; } = true;

@@ -6,30 +6,16 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>
-    /// A control the user can operate.
-    /// </summary>
-    public class Selectable : MonoBehaviour
-    {
-        internal bool TakesClick()
-        {
-            return isActiveAndEnabled;
-        }
-    }
-
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : MonoBehaviour, IPointerClickHandler
     {
         [field: SerializeField] public ButtonClickedEvent onClick { get; set; } = new();
 
         /// <summary>
-        /// A click on an active button invokes onClick.
+        /// A click invokes onClick.
         /// </summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (TakesClick())
-            {
-                onClick.Invoke();
-            }
+            onClick.Invoke();
         }
 
         [Serializable]
@@ -38,7 +24,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : MonoBehaviour, IPointerClickHandler
     {
         [SerializeField] private bool m_IsOn;
         public ToggleEvent onValueChanged = new();
@@ -61,14 +47,11 @@ namespace UnityEngine.UI
         }
 
         /// <summary>
-        /// A click on an active toggle flips isOn.
+        /// A click flips isOn.
         /// </summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (TakesClick())
-            {
-                isOn = !isOn;
-            }
+            isOn = !isOn;
         }
 
         [Serializable]
@@ -80,7 +63,7 @@ namespace UnityEngine.UI
     /// <summary>
     /// Value kept within [minValue, maxValue]; a change raises onValueChanged.
     /// </summary>
-    public class Slider : Selectable, IPointerClickHandler
+    public class Slider : MonoBehaviour, IPointerClickHandler
     {
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1;
@@ -123,10 +106,7 @@ namespace UnityEngine.UI
         /// </summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (TakesClick())
-            {
-                value = m_MinValue + (m_MaxValue - m_MinValue) * Mathf.Clamp01(eventData.position.x / 100);
-            }
+            value = m_MinValue + (m_MaxValue - m_MinValue) * Mathf.Clamp01(eventData.position.x / 100);
         }
 
         private void Set(float input)
@@ -149,7 +129,7 @@ namespace UnityEngine.UI
     /// <summary>
     /// Value in [0, 1]; a change raises onValueChanged.
     /// </summary>
-    public class Scrollbar : Selectable, IPointerClickHandler
+    public class Scrollbar : MonoBehaviour, IPointerClickHandler
     {
         [SerializeField] private float m_Value;
         [field: SerializeField] public ScrollEvent onValueChanged { get; set; } = new();
@@ -175,10 +155,7 @@ namespace UnityEngine.UI
         /// </summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (TakesClick())
-            {
-                value = eventData.position.x / 100;
-            }
+            value = eventData.position.x / 100;
         }
 
         [Serializable]
