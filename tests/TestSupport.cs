@@ -166,8 +166,8 @@ namespace Tests
     /// </summary>
     public sealed class TestIncomingAgent : IncomingDataAgent
     {
-        public TestIncomingAgent(MemoryLink link, IReporter reporter)
-            : base(link.Osc, link, new PacketStatistics(), reporter)
+        public TestIncomingAgent(MemoryLink link, IReporter reporter, IPEndPoint origin = null)
+            : base(link.Osc, link, new PacketStatistics(), reporter, origin)
         {
             link.Incoming = this;
         }

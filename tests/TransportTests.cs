@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using PridaNix;
 using PridaNix.Transport.Agents;
 using PridaNix.Transport.Comms;
@@ -59,7 +60,7 @@ namespace Tests
             var server = MemoryLink.Pair(out var client);
             var outgoing = new OutgoingDataAgent(server.Osc, server, new PacketStatistics(), reporter);
             var positions = outgoing.DefineStream<Half3>(1, "Atom Positions", VariableType.Half, 3, 8, TransportDataStreamTransmitMode.Continuous);
-            var incoming = new TestIncomingAgent(client, reporter);
+            var incoming = new TestIncomingAgent(client, reporter, new IPEndPoint(server.Endpoint.Address, server.Endpoint.Port));
 
             incoming.RequestStreamList();
             positions.Data[0] = new Half3((Half)1.5f, (Half)(-2f), (Half)0.25f);
@@ -216,6 +217,25 @@ namespace Tests
 
             var error = Assert.Throws<SimboxException>(() => stream.CopyFrom(new byte[] { 2, 0, 4, 0, 0, 0, 6, 0, 8, 0 }, ref index));
             Assert.Equal(SimboxExceptionType.SourceTargetSizeMismatch, error.Type);
+        }
+
+        [Fact]
+        public void StreamOfSingleChannelElementsCarriesEveryChannel()
+        {
+            var format = new TransportStreamFormatDescriptor(3, VariableType.UInt16, 2, 2);
+            var sent = new DataStream<ushort>(3, "Bonds", format);
+            new ushort[] { 1, 2, 3, 4 }.CopyTo(sent.Data, 0);
+            sent.Count = 2;
+            byte[] bytes = new byte[14];
+            int index = 0;
+
+            sent.CopyTo(bytes, ref index);
+            var received = new DataStream<ushort>(3, "Bonds", format);
+            index = 0;
+            received.CopyFrom(bytes, ref index);
+
+            Assert.Equal(new ushort[] { 1, 2, 3, 4 }, received.Data);
+            Assert.Equal(14, index);
         }
 
         [Fact]

@@ -261,7 +261,7 @@ namespace PridaNix.Transport.Agents
         private void OnListStreams(OscMessage message)
         {
             // this doesn't live or the correct origin, it is a different endpoint, leave
-            if (Origin != null && Origin != message.Origin) return;
+            if (Origin != null && !Origin.Equals(message.Origin)) return;
             
             ushort id;
             CommandState state;
@@ -319,7 +319,7 @@ namespace PridaNix.Transport.Agents
         private void OnStreamFormat(OscMessage message)
         {
             // this doesn't live or the correct origin, it is a different endpoint, leave
-            if (Origin != null && Origin != message.Origin) return;
+            if (Origin != null && !Origin.Equals(message.Origin)) return;
 
             ushort id;
             CommandState state;
@@ -365,7 +365,7 @@ namespace PridaNix.Transport.Agents
         private void OnJoinStream(OscMessage message)
         {
             // this doesn't live or the correct origin, it is a different endpoint, leave
-            if (Origin != null && Origin != message.Origin) return;
+            if (Origin != null && !Origin.Equals(message.Origin)) return;
 
             ushort id;
             CommandState state;
@@ -389,7 +389,7 @@ namespace PridaNix.Transport.Agents
         private void OnLeaveStream(OscMessage message)
         {
             // this doesn't live or the correct origin, it is a different endpoint, leave
-            if (Origin != null && Origin != message.Origin) return;
+            if (Origin != null && !Origin.Equals(message.Origin)) return;
 
             ushort id;
             CommandState state;

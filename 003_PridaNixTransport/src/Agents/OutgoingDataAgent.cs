@@ -188,13 +188,14 @@ namespace PridaNix.Transport.Agents
         public void SendStreamList(IPEndPoint destination)
         {
             reporter.PrintNormal(Direction.Incoming, destination, Strings.Command_StreamList_Send_Request);
-            // The array has one slot per stream, matching the count reported in the header log
-            // line below.
-            ListItem[] streamItems = new ListItem[lookup.Count];
+            // One snapshot of the streams sizes the array and fills it, so a stream defined or
+            // removed meanwhile can't leave them apart.
+            TransportDataStreamTransmitter[] streams = System.Linq.Enumerable.ToArray(lookup.Values);
+            ListItem[] streamItems = new ListItem[streams.Length];
             
             int i = 0;
             reporter.PrintNormal(Direction.Outgoing, destination, Strings.Command_StreamList_Send_ListHeader, Count);
-            foreach (TransportDataStreamTransmitter stream in lookup.Values) {
+            foreach (TransportDataStreamTransmitter stream in streams) {
                 streamItems[i] = new ListItem { ID = stream.ID, Name = stream.Name };
                 reporter.PrintNormal(Direction.Outgoing, destination, Strings.Command_StreamList_ItemFormat, streamItems[i].ID, streamItems[i].Name);
                 i++;

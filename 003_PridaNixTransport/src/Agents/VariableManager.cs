@@ -82,7 +82,7 @@ namespace PridaNix.Transport.Agents
             IVariable variable;
             if (Variables.TryGetValue(VariableName.GetName(message.Address), out variable) == false) return;
 
-            reporter.PrintOscPackets(Direction.Outgoing, message);
+            reporter.PrintOscPackets(Direction.Incoming, message);
             variable.FromMessage(message);
         }
 

@@ -115,9 +115,8 @@ namespace PridaNix.Transport.Agents
             VariableType type;
 
             Commands.VariableList.ParseListItem(message, out id, out variableAddress, out variableName, out type);
-            // Only the name is used to create the variable; the parsed address is reported but not
-            // stored.
-            Variables.Add(VariableName.GetName(variableName), type, false);
+            // The variable is keyed by the address its values travel on.
+            Variables.Add(VariableName.GetName(variableAddress), type, false);
 
             reporter.PrintNormal(Direction.Incoming, message.Origin, Strings.Command_VariableList_ListItem, variableName, variableAddress, type);
         }

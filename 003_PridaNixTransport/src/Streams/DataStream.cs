@@ -115,8 +115,9 @@ namespace PridaNix.Transport.Streams
                     SimboxExceptionType.SourceTargetSizeMismatch, 
                     string.Format("Packet value count {0} is greater than {1} which is the max count of the data stream \"{2}\".", count, MaxCount, Name));
 
-            // We now know how many values we need to read to populate the variable element.
-            MemoryHelper.ArrayFromBytes(bytes, ref index, Data, count, tempPointer);
+            // We now know how many values we need to read to populate the variable element; an
+            // element of one channel takes ChannelCount elements per value.
+            MemoryHelper.ArrayFromBytes(bytes, ref index, Data, count * Format.TypeSize * Format.ChannelCount / Marshal.SizeOf(typeof(Element)), tempPointer);
 
             // Update the element count used through out.
             Count = count;
@@ -141,8 +142,8 @@ namespace PridaNix.Transport.Streams
             // Write out the length required for this element in the packet (aligned to 2 bytes as being >= 16bit).
             MemoryHelper.GetBytes(Count * (Format.TypeSize * Format.ChannelCount), bytes, ref index);
 
-            // Write out the variable element.
-            MemoryHelper.GetArrayBytes(Data, Count, bytes, ref index);
+            // Write out the variable element, as many elements as the length above covers.
+            MemoryHelper.GetArrayBytes(Data, Count * Format.TypeSize * Format.ChannelCount / Marshal.SizeOf(typeof(Element)), bytes, ref index);
         }
 
         #endregion

@@ -95,18 +95,19 @@ namespace PridaNix.Transport.Streams
         /// <typeparam name="T">The pointer stream type.</typeparam>
         public void CreateStream<T>(ref TransportStreamFormatDescriptor format) where T : struct
         {
+            ITransportDataStream created;
             lock (syncLock)
             {
                 // Dispose of the data stream if already allocated.
                 DisposeOfStream();             
 
                 // Create the new data stream.
-                Stream = new DataStream<T>(ID, Name, format);                
+                created = Stream = new DataStream<T>(ID, Name, format);                
             }
 
             // Fire the event.
             var stream = StreamCreated;
-            if (stream != null) StreamCreated(this, Stream);
+            if (stream != null) stream(this, created);
          }
 
         /// <summary>
@@ -157,7 +158,7 @@ namespace PridaNix.Transport.Streams
                 
                 // Fire the event.
                 var stream = StreamDisposed;
-                if (stream != null) StreamDisposed(this, Stream);
+                if (stream != null) stream(this, Stream);
 
                 // Dereference the stream.
                 Stream = null;

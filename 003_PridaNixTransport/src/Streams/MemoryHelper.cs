@@ -80,7 +80,7 @@ namespace PridaNix.Transport.Streams
             GCHandle h = GCHandle.Alloc(value, GCHandleType.Pinned);
             try
             {
-                Marshal.Copy(h.AddrOfPinnedObject(), bytes, index, n);
+                Marshal.Copy(h.AddrOfPinnedObject(), bytes, 0, n);
             }
             finally
             {
@@ -103,7 +103,7 @@ namespace PridaNix.Transport.Streams
             GCHandle h = GCHandle.Alloc(value, GCHandleType.Pinned);
             try
             {
-                Marshal.Copy(h.AddrOfPinnedObject(), bytes, index, n);
+                Marshal.Copy(h.AddrOfPinnedObject(), bytes, 0, n);
             }
             finally
             {
@@ -170,7 +170,7 @@ namespace PridaNix.Transport.Streams
             GCHandle h = GCHandle.Alloc(array, GCHandleType.Pinned);
             try
             {
-                Marshal.Copy(h.AddrOfPinnedObject(), bytes, index, n);
+                Marshal.Copy(h.AddrOfPinnedObject(), bytes, 0, n);
             }
             finally
             {
@@ -377,8 +377,8 @@ namespace PridaNix.Transport.Streams
             IntPtr destination = Marshal.AllocHGlobal(n);
 
             // Write to the buffer.
-            Marshal.StructureToPtr(value, destination, true);
-            Marshal.Copy(destination, bytes, index, n);
+            Marshal.StructureToPtr(value, destination, false);
+            Marshal.Copy(destination, bytes, 0, n);
 
             // Free the handle.
             Marshal.FreeHGlobal(destination);
@@ -406,7 +406,7 @@ namespace PridaNix.Transport.Streams
             IntPtr destination = Marshal.AllocHGlobal(n);
 
             // Write to the buffer.
-            Marshal.StructureToPtr(value, destination, true);
+            Marshal.StructureToPtr(value, destination, false);
             Marshal.Copy(destination, bytes, index, n);
 
             // Free the handle.
@@ -430,23 +430,29 @@ namespace PridaNix.Transport.Streams
             // New array and destination step.
             byte[] bytes = new byte[length];
             IntPtr destination = Marshal.AllocHGlobal(length);
-
-            long adr = destination.ToInt64();
-
-            IntPtr d = new IntPtr(adr);
-
-            // For each element in the data array..
-            foreach (T element in array)
+            try
             {
-                // Write to the destination, block by block.
-                Marshal.StructureToPtr(element, d, true);
-                adr += stride;
-                d = new IntPtr(adr);
-            }
+                long adr = destination.ToInt64();
 
-            // Copy the data across and free.
-            Marshal.Copy(destination, bytes, index, length);
-            Marshal.FreeHGlobal(destination);
+                IntPtr d = new IntPtr(adr);
+
+                // For each element in the data array..
+                foreach (T element in array)
+                {
+                    // Write to the destination, block by block.
+                    Marshal.StructureToPtr(element, d, false);
+                    adr += stride;
+                    d = new IntPtr(adr);
+                }
+
+                // Copy the data across.
+                Marshal.Copy(destination, bytes, 0, length);
+            }
+            finally
+            {
+                // Free, also when a write throws.
+                Marshal.FreeHGlobal(destination);
+            }
 
             // Update the index.
             index += length;
@@ -478,7 +484,7 @@ namespace PridaNix.Transport.Streams
             for (int i = 0; i < count; i++)
             {
                 // Write to the destination, block by block.
-                Marshal.StructureToPtr(array[i], d, true);
+                Marshal.StructureToPtr(array[i], d, false);
                 adr += stride;
                 d = new IntPtr(adr);
             }
@@ -504,15 +510,20 @@ namespace PridaNix.Transport.Streams
 
             // Create a destination handle.
             IntPtr destination = Marshal.AllocHGlobal(length);
+            T result;
+            try
+            {
+                // Copy the block from the packet into the destination.
+                Marshal.Copy(array, index, destination, length);
 
-            // Copy the block from the packet into the destination.
-            Marshal.Copy(array, index, destination, length);
-
-            // Convert the destination to a new object.
-            T result = (T)Marshal.PtrToStructure(destination, typeof(T));
-
-            // Free.
-            Marshal.FreeHGlobal(destination);
+                // Convert the destination to a new object.
+                result = (T)Marshal.PtrToStructure(destination, typeof(T));
+            }
+            finally
+            {
+                // Free, also when a short packet throws.
+                Marshal.FreeHGlobal(destination);
+            }
 
             // Update the index.
             index += length;
@@ -535,29 +546,34 @@ namespace PridaNix.Transport.Streams
 
             // Create a destination handle.
             IntPtr pDestination = Marshal.AllocHGlobal(length);
-            long adr = pDestination.ToInt64();
-            IntPtr pDst = new IntPtr(adr);
-
-            // Copy the data into the destination block.
-            Marshal.Copy(bytes, 0, pDestination, length);
-
-            // Convert the destination to a new object.
-            T[] result = new T[count];
-
-            // For each element in the count.
-            for (int i = 0; i < count; i++)
+            try
             {
-                // Read in the data and update the source address.
-                result[i] = (T)Marshal.PtrToStructure(pDst, typeof(T));
-                adr += step;
-                pDst = new IntPtr(adr);
+                long adr = pDestination.ToInt64();
+                IntPtr pDst = new IntPtr(adr);
+
+                // Copy the data into the destination block.
+                Marshal.Copy(bytes, 0, pDestination, length);
+
+                // Convert the destination to a new object.
+                T[] result = new T[count];
+
+                // For each element in the count.
+                for (int i = 0; i < count; i++)
+                {
+                    // Read in the data and update the source address.
+                    result[i] = (T)Marshal.PtrToStructure(pDst, typeof(T));
+                    adr += step;
+                    pDst = new IntPtr(adr);
+                }
+
+                // Return result.
+                return result;
             }
-
-            // Free the destination.
-            Marshal.FreeHGlobal(pDestination);
-
-            // Return result.
-            return result;
+            finally
+            {
+                // Free the destination, also when a short array throws.
+                Marshal.FreeHGlobal(pDestination);
+            }
         }
 
         /// <summary>
@@ -576,26 +592,32 @@ namespace PridaNix.Transport.Streams
 
             // Create a destination handle.
             IntPtr pDestination = Marshal.AllocHGlobal(length);
-            long adr = pDestination.ToInt64();
-            IntPtr pDst = new IntPtr(adr);
-
-            // Copy the data into the destination block.
-            Marshal.Copy(bytes, index, pDestination, length);
-
-            // Convert the destination to a new object.
-            T[] result = new T[count];
-
-            // For each element in the count.
-            for (int i = 0; i < count; i++)
+            T[] result;
+            try
             {
-                // Read in the data and update the source address.
-                result[i] = (T)Marshal.PtrToStructure(pDst, typeof(T));
-                adr += step;
-                pDst = new IntPtr(adr);
-            }
+                long adr = pDestination.ToInt64();
+                IntPtr pDst = new IntPtr(adr);
 
-            // Free the destination.
-            Marshal.FreeHGlobal(pDestination);
+                // Copy the data into the destination block.
+                Marshal.Copy(bytes, index, pDestination, length);
+
+                // Convert the destination to a new object.
+                result = new T[count];
+
+                // For each element in the count.
+                for (int i = 0; i < count; i++)
+                {
+                    // Read in the data and update the source address.
+                    result[i] = (T)Marshal.PtrToStructure(pDst, typeof(T));
+                    adr += step;
+                    pDst = new IntPtr(adr);
+                }
+            }
+            finally
+            {
+                // Free the destination, also when a short packet throws.
+                Marshal.FreeHGlobal(pDestination);
+            }
 
             // Update the index.
             index += step * count;
@@ -620,23 +642,28 @@ namespace PridaNix.Transport.Streams
 
             // Create a destination handle.
             IntPtr pDestination = Marshal.AllocHGlobal(length);
-            long adr = pDestination.ToInt64();
-            IntPtr pDst = new IntPtr(adr);
-
-            // Copy the data into the destination block.
-            Marshal.Copy(bytes, index, pDestination, length);
-
-            // For each element in the count.
-            for (int i = 0; i < count; i++)
+            try
             {
-                // Read in the data and update the source address.
-                data[i] = (T)Marshal.PtrToStructure(pDst, typeof(T));
-                adr += step;
-                pDst = new IntPtr(adr);
-            }
+                long adr = pDestination.ToInt64();
+                IntPtr pDst = new IntPtr(adr);
 
-            // Free the destination.
-            Marshal.FreeHGlobal(pDestination);
+                // Copy the data into the destination block.
+                Marshal.Copy(bytes, index, pDestination, length);
+
+                // For each element in the count.
+                for (int i = 0; i < count; i++)
+                {
+                    // Read in the data and update the source address.
+                    data[i] = (T)Marshal.PtrToStructure(pDst, typeof(T));
+                    adr += step;
+                    pDst = new IntPtr(adr);
+                }
+            }
+            finally
+            {
+                // Free the destination, also when a short packet throws.
+                Marshal.FreeHGlobal(pDestination);
+            }
 
             // Update the index.
             index += step * count;
