@@ -136,6 +136,7 @@ namespace Nano.Client
                     }
                     // If we exited because read failed end of stream occured we want to call EofReached, else we will assume the exit
                     // occured because we received a request to stop being alive.
+                    this.EndOfStream = true;
                     if (this.EndOfStreamReached != null)
                         this.EndOfStreamReached(this);
                 }

@@ -72,6 +72,7 @@ namespace Nano.Client.ConnectionImplementations
                 {
                     this.transportClient.Connected -= handler;
                     this.transportClient.Disconnected -= handler;
+                    continueEvent.Dispose();
                 }
             });
             treadStart.Start();
