@@ -51,6 +51,14 @@ namespace PridaNix.Core.Unity
         {
             client.IncomingStreams.Added -= new IncomingDataAgentEvent(Inputs_Added);
             client.IncomingStreams.Removed -= new IncomingDataAgentEvent(Inputs_Removed);
+            // A live stream's receiver lets go of this buffer too, so no update overwrites the
+            // count below.
+            TransportDataStreamReceiver receiver;
+            if (client.IncomingStreams.TryGetValue(ID, out receiver))
+            {
+                Inputs_Removed(client.IncomingStreams, ID, receiver);
+                receiver.Updated -= new EventHandler(OnUpdated);
+            }
             // Marked dirty with a count of zero so readers drop the last data they were showing.
             Count = 0;
             IsDirty = true;
@@ -180,6 +188,14 @@ namespace PridaNix.Core.Unity
         {
             client.IncomingStreams.Added -= new IncomingDataAgentEvent(Inputs_Added);
             client.IncomingStreams.Removed -= new IncomingDataAgentEvent(Inputs_Removed);
+            // A live stream's receiver lets go of this buffer too, so no update overwrites the
+            // count below.
+            TransportDataStreamReceiver receiver;
+            if (client.IncomingStreams.TryGetValue(ID, out receiver))
+            {
+                Inputs_Removed(client.IncomingStreams, ID, receiver);
+                receiver.Updated -= new EventHandler(OnUpdated);
+            }
             Count = 0;
             IsDirty = true;
         }
