@@ -48,6 +48,10 @@ namespace Tests
                     Assert.Contains(bonds.Data.Take(8), b => b.A == 2 && b.B == 8);
                     Assert.InRange(positions.Data[2].x, -0.13f, -0.105f);
                     ServerProcess.WaitFor(() => ((Client)connection.Client).Variables.Variables.Count == 1, "variables");
+
+                    positions.Detach((Client)connection.Client);
+                    Thread.Sleep(200);
+                    Assert.Equal(0, positions.Count);
                 }
             }
 
@@ -112,6 +116,7 @@ namespace Tests
             string path = ServerProcess.Record(Path.GetTempFileName(), 15);
             var frames = new List<long>();
             var ended = new ManualResetEvent(false);
+            bool atEnd = false;
             var watch = Stopwatch.StartNew();
 
             using (var connection = new SimboxConnection(new TrajactoryFileConnectionInfo(path), reporter))
@@ -119,10 +124,15 @@ namespace Tests
                 var frame = new UnitySimboxSyncBuffer<long>(7);
                 frame.Attach(((Client)connection.Client));
                 frame.Updated += buffer => frames.Add(buffer.Data[0]);
-                connection.ConnectionImplementation.Disconnected += (sender, e) => ended.Set();
+                connection.ConnectionImplementation.Disconnected += (sender, e) =>
+                {
+                    atEnd = ((TrajectoryPlayer)sender).EndOfStream;
+                    ended.Set();
+                };
                 connection.Start();
 
                 Assert.True(ended.WaitOne(10000));
+                Assert.True(atEnd);
                 Assert.Equal(SimulationClientState.NotConnected, connection.ConnectionImplementation.State);
             }
 
