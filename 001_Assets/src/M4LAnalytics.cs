@@ -74,8 +74,8 @@ public class M4LAnalytics : MonoBehaviour
     }
 
     /// <summary>
-    /// Not cleared by Reset, so the first frame of a new session counts the jump from the previous
-    /// session's last position.
+    /// Taken again by EnterMolecule, so a new session counts no jump from the previous session's
+    /// last position.
     /// </summary>
     private float lastScrollbarPosition = 0.0f;
 
@@ -94,6 +94,7 @@ public class M4LAnalytics : MonoBehaviour
     public void EnterMolecule(Story story)
     {
         currentStory = story;
+        lastScrollbarPosition = storyPanel.scrollbar.value;
     }
 
     public void ExitMolecule(Story story)

@@ -168,6 +168,11 @@ public class M4LControl : MonoBehaviour
         // opens.
         rendering.Viewport.xMin = storyPanel.HACKPanelOpenness * 0.5f;
 
+        if (storyPanel.gameObject.activeInHierarchy)
+        {
+            storyOpenDuration += Time.deltaTime;
+        }
+
         interaction.targetCenter = interp.SelectionCenter;
 
         // Escape quits only from the landing page, or from topic selection when neither a molecule

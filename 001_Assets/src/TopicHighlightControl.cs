@@ -79,6 +79,7 @@ public class TopicHighlightControl : MonoBehaviour
     private float untouchedTime;
 
     private bool isInTransition;
+    private Coroutine cameraSwitch;
 
     public bool AmIInsideATopic = false;
 
@@ -433,7 +434,13 @@ public class TopicHighlightControl : MonoBehaviour
                 throw new ArgumentOutOfRangeException("transitionType", transitionType, null);
         }
 
-        StartCoroutine(SwitchCameraAnchor(null, nextTransfHighlightCam, reenableSwipeCameraAtEnd));
+        // An earlier camera tween still running is stopped, so it can neither drive the camera
+        // nor switch swiping back on.
+        if (cameraSwitch != null)
+        {
+            StopCoroutine(cameraSwitch);
+        }
+        cameraSwitch = StartCoroutine(SwitchCameraAnchor(null, nextTransfHighlightCam, reenableSwipeCameraAtEnd));
     }
 
     private void ResetSceneCameraBlend()

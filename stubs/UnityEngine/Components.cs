@@ -142,6 +142,11 @@ namespace UnityEngine
             return c;
         }
 
+        public void StopCoroutine(Coroutine routine)
+        {
+            routine.Stop();
+        }
+
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in Host.coroutines.Where(c => ReferenceEquals(c.owner, this)).ToArray())
