@@ -63,27 +63,27 @@ namespace PridaNix.Transport.Variables
 		/// Events are raised with the variable itself as sender. With no subscribers they do
 		/// nothing.
 		/// </summary>
-		protected void OnValueChanged(VariableChangeSource type)
+		protected void OnValueChanged(VariableChangeSource changeSource)
 		{
 			if (ValueChanged != null)
 			{
-				ValueChanged(this, type);
+				ValueChanged(this, changeSource);
 			}
 		}
 
-		protected void OnDesiredValueChanged(VariableChangeSource type)
+		protected void OnDesiredValueChanged(VariableChangeSource changeSource)
 		{
 			if (DesiredValueChanged != null)
 			{
-				DesiredValueChanged(this, type);
+				DesiredValueChanged(this, changeSource);
 			}
 		}
 
-		protected void OnChanged(VariableChangeSource type)
+		protected void OnChanged(VariableChangeSource changeSource)
 		{
 			if (Changed != null)
 			{
-				Changed(this, type);
+				Changed(this, changeSource);
 			}
 		}
 
@@ -154,18 +154,15 @@ namespace PridaNix.Transport.Variables
 		{
 			this.CheckMessage<T>(message);
 
-			// These locals are read from the opposite fields and passed in swapped order, so
-			// CheckForChanges still gets the prior current value first and the prior desired value
-			// second. Keep both swaps or neither.
-			T oldValue			= this.desiredValue;
-			T oldDesiredValue	= this.value;
+			T oldValue			= this.value;
+			T oldDesiredValue	= this.desiredValue;
 
 			// Fields are written directly, bypassing the setters, so only CheckForChanges raises
 			// events here.
 			this.desiredValue	= (T) message[0];
 			this.value			= (T) message[1];
 
-			CheckForChanges(oldDesiredValue, oldValue);
+			CheckForChanges(oldValue, oldDesiredValue);
 		}
 
 		public override OscMessage ToMessage()
@@ -230,8 +227,8 @@ namespace PridaNix.Transport.Variables
 		{
 			this.CheckMessage<int>(message);
 
-			Half oldValue			= this.desiredValue;
-			Half oldDesiredValue	= this.value;
+			Half oldValue			= this.value;
+			Half oldDesiredValue	= this.desiredValue;
 
 			int d	= (int) message[0];
 			int v	= (int) message[1];
@@ -239,7 +236,7 @@ namespace PridaNix.Transport.Variables
 			this.desiredValue	= new Half { RawValue = (ushort) d };
 			this.value			= new Half { RawValue = (ushort) v };
 
-			CheckForChanges(oldDesiredValue, oldValue);
+			CheckForChanges(oldValue, oldDesiredValue);
 		}
 
 		public override OscMessage ToMessage()
@@ -265,8 +262,8 @@ namespace PridaNix.Transport.Variables
 		{
 			this.CheckMessage<byte>(message);
 
-			sbyte oldValue			= this.desiredValue;
-			sbyte oldDesiredValue	= this.value;
+			sbyte oldValue			= this.value;
+			sbyte oldDesiredValue	= this.desiredValue;
 
 			byte d	= (byte) message[0];
 			byte v	= (byte) message[1];
@@ -274,7 +271,7 @@ namespace PridaNix.Transport.Variables
 			this.desiredValue	= (sbyte) d;
 			this.value			= (sbyte) v;
 
-			CheckForChanges(oldDesiredValue, oldValue);
+			CheckForChanges(oldValue, oldDesiredValue);
 		}
 
 		public override OscMessage ToMessage()
@@ -298,8 +295,8 @@ namespace PridaNix.Transport.Variables
 			// -32768..32767 keep only their low 16 bits.
 			this.CheckMessage<int>(message);
 
-			short oldValue			= this.desiredValue;
-			short oldDesiredValue	= this.value;
+			short oldValue			= this.value;
+			short oldDesiredValue	= this.desiredValue;
 
 			int d	= (int) message[0];
 			int v	= (int) message[1];
@@ -307,7 +304,7 @@ namespace PridaNix.Transport.Variables
 			this.desiredValue	= (short) d;
 			this.value			= (short) v;
 
-			CheckForChanges(oldDesiredValue, oldValue);
+			CheckForChanges(oldValue, oldDesiredValue);
 		}
 
 		public override OscMessage ToMessage()
@@ -331,8 +328,8 @@ namespace PridaNix.Transport.Variables
 			// 16 bits, so 65536 reads as 0.
 			this.CheckMessage<int>(message);
 
-			ushort oldValue			= this.desiredValue;
-			ushort oldDesiredValue	= this.value;
+			ushort oldValue			= this.value;
+			ushort oldDesiredValue	= this.desiredValue;
 
 			int d	= (int) message[0];
 			int v	= (int) message[1];
@@ -340,7 +337,7 @@ namespace PridaNix.Transport.Variables
 			this.desiredValue	= (ushort) d;
 			this.value			= (ushort) v;
 
-			CheckForChanges(oldDesiredValue, oldValue);
+			CheckForChanges(oldValue, oldDesiredValue);
 		}
 
 		public override OscMessage ToMessage()
@@ -364,8 +361,8 @@ namespace PridaNix.Transport.Variables
 			// back as 4294967295.
 			this.CheckMessage<int>(message);
 
-			uint oldValue			= this.desiredValue;
-			uint oldDesiredValue	= this.value;
+			uint oldValue			= this.value;
+			uint oldDesiredValue	= this.desiredValue;
 
 			int d	= (int) message[0];
 			int v	= (int) message[1];
@@ -373,7 +370,7 @@ namespace PridaNix.Transport.Variables
 			this.desiredValue	= (uint) d;
 			this.value			= (uint) v;
 
-			CheckForChanges(oldDesiredValue, oldValue);
+			CheckForChanges(oldValue, oldDesiredValue);
 		}
 
 		public override OscMessage ToMessage()
@@ -397,8 +394,8 @@ namespace PridaNix.Transport.Variables
 			// negative and come back unchanged.
 			this.CheckMessage<long>(message);
 
-			ulong oldValue			= this.desiredValue;
-			ulong oldDesiredValue	= this.value;
+			ulong oldValue			= this.value;
+			ulong oldDesiredValue	= this.desiredValue;
 
 			long d	= (long) message[0];
 			long v	= (long) message[1];
@@ -406,7 +403,7 @@ namespace PridaNix.Transport.Variables
 			this.desiredValue	= (ulong) d;
 			this.value			= (ulong) v;
 
-			CheckForChanges(oldDesiredValue, oldValue);
+			CheckForChanges(oldValue, oldDesiredValue);
 		}
 
 		public override OscMessage ToMessage()
@@ -476,8 +473,8 @@ namespace PridaNix.Transport.Variables
 		{
 			this.CheckMessage<float>(message);
 
-			Vector2 oldValue		= this.desiredValue;
-			Vector2 oldDesiredValue	= this.value;
+			Vector2 oldValue		= this.value;
+			Vector2 oldDesiredValue	= this.desiredValue;
 
 			// index advances across both constructor calls. C# evaluates arguments left to right,
 			// so d takes arguments 0 and 1 and v takes 2 and 3.
@@ -489,7 +486,7 @@ namespace PridaNix.Transport.Variables
 			this.desiredValue	= d;
 			this.value			= v;
 
-			CheckForChanges(oldDesiredValue, oldValue);
+			CheckForChanges(oldValue, oldDesiredValue);
 		}
 
 		public override OscMessage ToMessage()
@@ -511,8 +508,8 @@ namespace PridaNix.Transport.Variables
 		{
 			this.CheckMessage<float>(message);
 
-			Vector3 oldValue		= this.desiredValue;
-			Vector3 oldDesiredValue	= this.value;
+			Vector3 oldValue		= this.value;
+			Vector3 oldDesiredValue	= this.desiredValue;
 
 			int index = 0;
 
@@ -522,7 +519,7 @@ namespace PridaNix.Transport.Variables
 			this.desiredValue	= d;
 			this.value			= v;
 
-			CheckForChanges(oldDesiredValue, oldValue);
+			CheckForChanges(oldValue, oldDesiredValue);
 		}
 
 		public override OscMessage ToMessage()
@@ -544,8 +541,8 @@ namespace PridaNix.Transport.Variables
 		{
 			this.CheckMessage<float>(message);
 
-			BoundingBox oldValue		= this.desiredValue;
-			BoundingBox oldDesiredValue	= this.value;
+			BoundingBox oldValue		= this.value;
+			BoundingBox oldDesiredValue	= this.desiredValue;
 
 			int index = 0;
 
@@ -557,7 +554,7 @@ namespace PridaNix.Transport.Variables
 			this.desiredValue	= d;
 			this.value			= v;
 
-			CheckForChanges(oldDesiredValue, oldValue);
+			CheckForChanges(oldValue, oldDesiredValue);
 		}
 
 		public override OscMessage ToMessage()
