@@ -113,7 +113,7 @@ namespace PridaNix.Transport.Agents
         public IDataStream<T> DefineStream<T>(ushort id, string name, VariableType type, int channelCount, int maxCount, TransportDataStreamTransmitMode mode) where T : struct
         {
             // The format descriptor built here is what ParseGetFormat later sends back to remote
-            // hosts through reader.Stream.Format.
+            // hosts through writer.Stream.Format.
             var descriptor = new TransportStreamFormatDescriptor(id, type, channelCount, maxCount);
             reporter.PrintNormal(Direction.None, string.Empty, Strings.DefineStream, name, descriptor);
 
@@ -300,8 +300,8 @@ namespace PridaNix.Transport.Agents
 
         private void ParseGetFormat(OscMessage message, ushort id)
         {
-            TransportDataStreamTransmitter reader;
-            if (!lookup.TryGetValue(id, out reader)) 
+            TransportDataStreamTransmitter writer;
+            if (!lookup.TryGetValue(id, out writer)) 
             {
                 reporter.PrintError(Direction.Outgoing, message.Origin, Strings.Error_StreamDoesNotExist, id);
                 // A failure is sent back, so the requester can log the error instead of waiting
@@ -310,12 +310,11 @@ namespace PridaNix.Transport.Agents
                 return;
             }
 
-            var stream = reader.Stream;
-            var streamFormat = stream.Format;
+            var streamFormat = writer.Stream.Format;
 
             if (Commands.StreamFormat.IsGet(message))
             {
-                reporter.PrintNormal(Direction.Outgoing, message.Origin, Strings.Command_GetStreamFormat_ItemFormat, reader.Name, streamFormat);
+                reporter.PrintNormal(Direction.Outgoing, message.Origin, Strings.Command_GetStreamFormat_ItemFormat, writer.Name, streamFormat);
                 // The stream format is sent by reference as the reply, and the remote side passes
                 // it to CreateDataStream.
                 transmitter.Transmit(TransportPacketPriority.Critical, statistics, message.Origin, Commands.StreamFormat.Set(ref streamFormat));
@@ -323,15 +322,15 @@ namespace PridaNix.Transport.Agents
             }
             else
             {
-                reporter.PrintNormal(Direction.Outgoing, message.Origin, Strings.Command_GetStreamFormat_ItemFormat, reader.Name, streamFormat);
+                reporter.PrintNormal(Direction.Outgoing, message.Origin, Strings.Command_GetStreamFormat_ItemFormat, writer.Name, streamFormat);
                 transmitter.Transmit(TransportPacketPriority.Critical, statistics, message.Origin, Commands.StreamFormat.Set(ref streamFormat));
             }
         }
 
         private void ParseJoinStream(OscMessage message, ushort id)
         {
-            TransportDataStreamTransmitter reader;
-            if (!lookup.TryGetValue(id, out reader)) 
+            TransportDataStreamTransmitter writer;
+            if (!lookup.TryGetValue(id, out writer)) 
             {
                 reporter.PrintError(Direction.Outgoing, message.Origin, Strings.Error_StreamDoesNotExist, id);
                 // The join is refused with a failure reply, and no endpoint is registered for this
@@ -342,9 +341,9 @@ namespace PridaNix.Transport.Agents
 
             // A repeated join never adds the endpoint twice, so it receives each packet once. A
             // success reply is still sent every time.
-            if (!reader.EndPoints.Contains(message.Origin))
+            if (!writer.EndPoints.Contains(message.Origin))
             {
-                reader.EndPoints.Add(message.Origin);
+                writer.EndPoints.Add(message.Origin);
             }
             
             reporter.PrintNormal(Direction.Outgoing, message.Origin, Strings.Command_JoinStream_Request_Success, id);
@@ -353,8 +352,8 @@ namespace PridaNix.Transport.Agents
 
         private void ParseLeaveStream(OscMessage message, ushort id)
         {
-            TransportDataStreamTransmitter reader;
-            if (!lookup.TryGetValue(id, out reader)) 
+            TransportDataStreamTransmitter writer;
+            if (!lookup.TryGetValue(id, out writer)) 
             {
                 reporter.PrintError(Direction.Outgoing, message.Origin, Strings.Error_StreamDoesNotExist, id);
                 // As with joins, an unknown id is answered with a failure instead of being
@@ -364,9 +363,9 @@ namespace PridaNix.Transport.Agents
             }
 
             // Leaving a stream that the endpoint never joined still gets a success reply.
-            if (reader.EndPoints.Contains(message.Origin))
+            if (writer.EndPoints.Contains(message.Origin))
             {
-                reader.EndPoints.Remove(message.Origin);
+                writer.EndPoints.Remove(message.Origin);
             }
             
             reporter.PrintNormal(Direction.Outgoing, message.Origin, Strings.Command_LeaveStream_Request_Success, id);

@@ -106,8 +106,8 @@ namespace PridaNix.Transport.Streams
             }
 
             // Fire the event.
-            var stream = StreamCreated;
-            if (stream != null) stream(this, created);
+            var handler = StreamCreated;
+            if (handler != null) handler(this, created);
          }
 
         /// <summary>
@@ -157,8 +157,8 @@ namespace PridaNix.Transport.Streams
                 Stream.Dispose();
                 
                 // Fire the event.
-                var stream = StreamDisposed;
-                if (stream != null) stream(this, Stream);
+                var handler = StreamDisposed;
+                if (handler != null) handler(this, Stream);
 
                 // Dereference the stream.
                 Stream = null;

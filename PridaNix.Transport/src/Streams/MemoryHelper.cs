@@ -51,10 +51,10 @@ namespace PridaNix.Transport.Streams
             // So we got pinned arrays.
             GCHandle srcRef = GCHandle.Alloc(source, GCHandleType.Pinned);
             GCHandle dstRef = GCHandle.Alloc(destination, GCHandleType.Pinned);
-            int offset = (int)(index * stepSrc);
+            int offset = index * stepSrc;
             try
             {
-                memcpy(new IntPtr(dstRef.AddrOfPinnedObject().ToInt64() + offset), new IntPtr(srcRef.AddrOfPinnedObject().ToInt64() + offset), (int)(count * stepSrc));
+                memcpy(new IntPtr(dstRef.AddrOfPinnedObject().ToInt64() + offset), new IntPtr(srcRef.AddrOfPinnedObject().ToInt64() + offset), count * stepSrc);
             }
             finally
             {
