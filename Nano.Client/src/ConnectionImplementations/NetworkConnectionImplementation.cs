@@ -37,7 +37,7 @@ namespace Nano.Client.ConnectionImplementations
         /// </summary>
         public void BeginStart(ClientBase client)
         {
-            Thread treadStart = new Thread(() =>
+            Thread connectThread = new Thread(() =>
             {
                 ManualResetEvent continueEvent = new ManualResetEvent(false);
                 // One handler on both events lets the wait end on either outcome. It is removed in
@@ -75,7 +75,7 @@ namespace Nano.Client.ConnectionImplementations
                     continueEvent.Dispose();
                 }
             });
-            treadStart.Start();
+            connectThread.Start();
         }
 
         public void Dispose()
