@@ -111,15 +111,14 @@ public class M4LControl : MonoBehaviour
     private string currentlySelected;
 
     /// <summary>
-    /// Indexed by the integer value of UISoundType, so every sound type value must stay below 9; a
-    /// later sound of the same type replaces an earlier one.
+    /// Indexed by the integer value of UISoundType, so every sound type value must stay below Max;
+    /// a later sound of the same type replaces an earlier one.
     /// </summary>
-    UISound[] uiSounds = new UISound[9];
+    UISound[] uiSounds = new UISound[(int)UISoundType.Max];
 
     void Start()
     {
-        var tempSounds = FindObjectsOfType<UISound>();
-        foreach (var sound in tempSounds)
+        foreach (var sound in FindObjectsOfType<UISound>())
         {
             uiSounds[(int)sound.UISoundType] = sound;
         }

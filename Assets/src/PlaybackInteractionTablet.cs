@@ -122,13 +122,12 @@ public class PlaybackInteractionTablet : MonoBehaviour
 				var p1 = Input.GetTouch( 1 ).position;
 				var op0 = p0 - Input.GetTouch( 0 ).deltaPosition;
 				var op1 = p1 - Input.GetTouch( 1 ).deltaPosition;
-				float currentPinchDist = (op0 - op1).magnitude;
-				float lastPinchDist = (p0 - p1).magnitude;
-				// Old and new finger distances are swapped in name, so the ratio is previous over
-				// current: spreading the fingers gives a ratio below one and shrinks the depth.
-				// Raising it to the eighth power amplifies small moves, so a 1.1 ratio scales
-				// depth by about 2.14.
-				float pinchScale = Mathf.Pow( currentPinchDist / lastPinchDist, 8f );
+				float previousPinchDist = (op0 - op1).magnitude;
+				float currentPinchDist = (p0 - p1).magnitude;
+				// The ratio is previous over current: spreading the fingers gives a ratio below one
+				// and shrinks the depth. Raising it to the eighth power amplifies small moves, so a
+				// 1.1 ratio scales depth by about 2.14.
+				float pinchScale = Mathf.Pow( previousPinchDist / currentPinchDist, 8f );
 				targetDepth *= pinchScale;
 			}
 			else if( Input.touchCount == 3 )

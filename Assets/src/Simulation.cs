@@ -251,7 +251,7 @@ public class Simulation : MonoBehaviour
             int count = Mathf.Min(inputs.Count, fields.MaxCount);
             inputs.CopyTo(0, fields.Data, 0, count);
             fields.Count = count;
-            Client.OutgoingStreams.Flush(1);
+            Client.OutgoingStreams.Flush(fields.ID);
 
             sentInputs = new List<Vector3>(inputs);
         }

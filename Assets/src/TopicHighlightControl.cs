@@ -139,7 +139,6 @@ public class TopicHighlightControl : MonoBehaviour
 
         var swipeAmount = Vector2.zero;
         bool interactionThisFrame = false;
-        float pinchSwipeMul = 1.0f;
 
         //if theres touch data this frame, let's use it
         if (Input.touchCount > 0) 
